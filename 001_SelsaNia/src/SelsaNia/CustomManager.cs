@@ -1,0 +1,13 @@
+namespace SelsaNia
+{
+    /// <summary>
+    /// Manager for Custom classes
+    /// </summary>
+    public class CustomManager
+    {
+        public CustomManager()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelsaNia.GUIs
+{
+    public enum MenuDirection
+    {
+        Horizontal,
+        Vertical,
+    }
+}

@@ -1,0 +1,15 @@
+namespace SelsaNia.Graphics
+{
+    public enum SpriteOriginType
+    {
+        TopLeft,
+        TopMiddle,
+        TopRight,
+        Left,
+        Middle,
+        Right,
+        BottomLeft,
+        BottomMiddle,
+        BottomRight,
+    }
+}

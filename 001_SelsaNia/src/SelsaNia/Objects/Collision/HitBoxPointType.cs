@@ -1,0 +1,15 @@
+namespace SelsaNia.Objects.Collision
+{
+    public enum HitBoxPointType
+    {
+        TopLeft,
+        TopMiddle,
+        TopRight,
+        Left,
+        Middle,
+        Right,
+        BottomLeft,
+        BottomMiddle,
+        BottomRight,
+    }
+}

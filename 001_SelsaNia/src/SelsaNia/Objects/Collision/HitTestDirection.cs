@@ -1,0 +1,10 @@
+namespace SelsaNia.Objects.Collision
+{
+    public enum HitTestDirection
+    {
+        Top,
+        Bottom,
+        Left,
+        Right,
+    }
+}

@@ -1,0 +1,20 @@
+using SelsaNia.Graphics;
+using SelsaNia.Particle;
+using SelsaNia.Physic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace SpaceGame.Objects
+{
+    public enum ShipCommand
+    {
+        Forward,
+        TurnLeft,
+        TurnRight,
+        Fire,
+        TractorBeam,
+        ShowNear,
+        Boost,
+    }
+}

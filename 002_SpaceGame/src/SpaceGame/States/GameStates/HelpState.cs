@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using SelsaNia;
+using SelsaNia.GameResources;
+using SelsaNia.Graphics;
+using SelsaNia.Interaction;
+using SelsaNia.Objects;
+using SelsaNia.Objects.Cameras;
+using SelsaNia.Scenes;
+using SelsaNia.States;
+using SelsaNia.GUIs;
+using SelsaNia.Extensions;
+
+namespace SpaceGame.States.GameStates
+{
+    public class HelpState : State<SpaceGame>
+    {
+        private static HelpState sm_instance = null;       // Instance of the class
+        private float m_enterTimer;
+
+        public static HelpState Instance()
+        {
+            if (sm_instance == null)
+            {
+                sm_instance = new HelpState();
+            }
+            return sm_instance;              // Return a reference to the instance
+        }
+
+        public override void Enter(SpaceGame caller)
+        {
+            m_enterTimer = 0.0f;
+
+            UIElement root = new UIElement();
+            Manager.GUI.Elements.Add("Root", root);
+
+            GraphicalUIElement background = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphics/HowToPlay"), new Vector2(0.0f, 0.0f));
+            background.Size = new Vector2(1.0f);
+            background.OriginType = SpriteOriginType.TOPLEFT;
+            root.Childs.Add("Background", background);
+        }
+
+        public override void Exit(SpaceGame caller)
+        {
+            Manager.GUI.Elements.Remove("Root");
+        }
+
+        public override void Update(SpaceGame caller, float deltaTime)
+        {
+            m_enterTimer += deltaTime;
+
+            if (Manager.Input.IsKeyboardButtonPressed(Keys.Enter) && m_enterTimer > 0.5f)
+            {
+                caller.StateMachine.ChangeState(PlayerJoinState.Instance());
+                Manager.Sound.GetCue("Main", "MenuStart").Play();
+            }
+            for (int i = 0; i < 4; i++)
+            {
+                if (Manager.Input.IsGamePadButtonPressed(i, Buttons.Start) && m_enterTimer > 0.5f)
+                {
+                    caller.StateMachine.ChangeState(PlayerJoinState.Instance());
+                    Manager.Sound.GetCue("Main", "MenuStart").Play();
+                }
+            }
+
+            Manager.Sound.Update();
+            Manager.GUI.Update(deltaTime);
+        }
+
+        public override void Draw(SpaceGame caller)
+        {
+            caller.GraphicsDevice.Clear(Color.Black);
+            Manager.Graphic.Draw();
+            Manager.GUI.Draw();
+        }
+    }
+}
