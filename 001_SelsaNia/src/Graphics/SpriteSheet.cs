@@ -369,7 +369,7 @@ namespace SelsaNia.Graphics
             {
                 if (!Manager.GUI.IsDrawing)
                 {
-                    Manager.Graphic.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
+                    Manager.Graphic.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
                     Manager.Graphic.SpriteBatch.Draw(m_texture, dest, source, colorTint, rotation, origin1, flipEffect, depth);
                     Manager.Graphic.SpriteBatch.End();
                 }

@@ -12,8 +12,8 @@ namespace SelsaNia.Managers
     /// </summary>
     public class Particle
     {
-        private Dictionary<string, Sprite> m_particleSprites = new Dictionary<string, Sprite>();
-        public Dictionary<string, Sprite> ParticleSprites { get { return m_particleSprites; } }
+        private Dictionary<string, Graphics.Sprite> m_particleSprites = new Dictionary<string, Graphics.Sprite>();
+        public Dictionary<string, Graphics.Sprite> ParticleSprites { get { return m_particleSprites; } }
         private Dictionary<string, ParticleSystem> m_loadedParticleSystems = new Dictionary<string, ParticleSystem>(); // Caches particle systems
 
         private LinkedList<Objects.Particles.Particle> m_particlePool = new LinkedList<Objects.Particles.Particle>();

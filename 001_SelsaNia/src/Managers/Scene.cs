@@ -109,7 +109,7 @@ namespace SelsaNia.Managers
         public void Update(GameTime gameTime)
         {
             m_gameTime = gameTime;
-            m_deltaTime = Convert.ToSingle(gameTime.ElapsedRealTime.TotalSeconds);
+            m_deltaTime = Convert.ToSingle(gameTime.ElapsedGameTime.TotalSeconds);
             if(m_activeScene!=null)           
                 m_activeScene.Update( m_deltaTime );
         }

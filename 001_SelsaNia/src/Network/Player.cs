@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
 
 namespace SelsaNia.Objects.Network
 {
@@ -118,7 +118,7 @@ namespace SelsaNia.Objects.Network
         public void SendData(NetworkGamer reciever)
         {
             // Send the data back directing just to that guy
-            PacketWriter writer = Manager.Session.GetPacketWriter((byte)PacketType.PlayerInformation);
+            PacketWriter writer = Manager.Session.GetPacketWriter((byte)PacketType.NetLobbyPlayerData);
             WritePacket(writer);
             if(reciever != null)
                 ((LocalNetworkGamer)(Manager.Session.NetworkSession.Host)).SendData(writer, SendDataOptions.ReliableInOrder, reciever);

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using SelsaNia;
-using SelsaNia.Input;
 using SelsaNia.States;
 
 using SpaceGame.States.GameStates;
@@ -71,7 +70,7 @@ namespace SpaceGame
                 Exit();
 
             m_gameTime = gameTime;
-            m_stateMachine.Update(Convert.ToSingle(gameTime.ElapsedRealTime.TotalSeconds));
+            m_stateMachine.Update(Convert.ToSingle(gameTime.ElapsedGameTime.TotalSeconds));
 
             base.Update(gameTime);
             Manager.Input.EndUpdate();

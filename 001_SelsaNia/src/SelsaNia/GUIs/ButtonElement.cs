@@ -1,6 +1,5 @@
 using SelsaNia.GUIs;
 using SelsaNia.Graphics;
-using SelsaNia.Managers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;

@@ -134,7 +134,7 @@ namespace SelsaNia.Managers
         /// </summary>
         public void Update()
         {
-            float deltaTime = Convert.ToSingle(Manager.GameTime.ElapsedRealTime.TotalSeconds);
+            float deltaTime = Convert.ToSingle(Manager.GameTime.ElapsedGameTime.TotalSeconds);
 
             //pop up managing
             if (m_popupBackground.Visible)

@@ -77,7 +77,7 @@ namespace SelsaNia.Screens
         {
             if (m_autoClearBlack)
             {
-                Manager.Graphic.GraphicsDevice.Clear(Microsoft.Xna.Framework.Graphics.Color.Black);
+                Manager.Graphic.GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
             }
 
             Manager.GUI.Draw();

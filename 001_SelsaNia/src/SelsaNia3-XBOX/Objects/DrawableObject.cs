@@ -25,7 +25,7 @@ namespace SelsaNia.Objects
         /// <summary>
         /// Sprite sorts bleding mode.
         /// </summary>
-        private SpriteBlendMode m_blendMode = SpriteBlendMode.AlphaBlend;
+        private BlendState m_blendMode = BlendState.AlphaBlend;
 
         /// <summary>
         /// True if this object has been added to the draw list.
@@ -60,7 +60,7 @@ namespace SelsaNia.Objects
         /// <summary>
         /// Gets and sets the sprite blend mode used when drawing this object.
         /// </summary>
-        public SpriteBlendMode BlendMode
+        public BlendState BlendMode
         {
             get { return m_blendMode; }
             set { m_blendMode = value; }

@@ -268,7 +268,7 @@ namespace SelsaNia.Managers
                 case PacketType.TimerStart:
                     if (m_timerStart == 0)
                     {
-                        m_timerStart = Manager.GameTime.TotalRealTime.TotalMilliseconds;
+                        m_timerStart = Manager.GameTime.TotalGameTime.TotalMilliseconds;
                         writer = GetPacketWriter((byte)PacketType.TimerStartAck);
                         m_session.LocalGamers[0].SendData(
                             writer, SendDataOptions.Reliable, sender);
@@ -297,7 +297,7 @@ namespace SelsaNia.Managers
         {
             if (m_session.IsHost)
             {
-                m_timerStart = Manager.GameTime.TotalRealTime.TotalMilliseconds;
+                m_timerStart = Manager.GameTime.TotalGameTime.TotalMilliseconds;
                 m_timerAdjusted = true;
                 PacketWriter writer = GetPacketWriter((byte)PacketType.TimerStart);
                 ((LocalNetworkGamer)NetworkSession.Host).SendData(
@@ -307,7 +307,7 @@ namespace SelsaNia.Managers
 
         public double GetTimeElapsed()
         {
-            return Manager.GameTime.TotalRealTime.TotalMilliseconds - m_timerStart;
+            return Manager.GameTime.TotalGameTime.TotalMilliseconds - m_timerStart;
         }
 
         public float GetTimeElapsedSingle()

@@ -9,9 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using SelsaNia;
-using SelsaNia.Managers;
 using SelsaNia.Graphics;
-using SelsaNia.Game;
 
 #endregion
 

@@ -1,6 +1,4 @@
 using SelsaNia.Graphics;
-using SelsaNia.Particle;
-using SelsaNia.Physic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -16,5 +14,6 @@ namespace SpaceGame.Objects
         TractorBeam,
         ShowNear,
         Boost,
+        Count,
     }
 }

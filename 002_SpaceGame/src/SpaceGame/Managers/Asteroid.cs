@@ -27,7 +27,7 @@ namespace SpaceGame.Managers
             asteroid.Depth = 0.6f;
             asteroid.HitPoints = hitPoints;
             asteroid.Size = size;
-            asteroid.SpriteOrigin = SpriteOriginType.CENTER;
+            asteroid.SpriteOrigin = SpriteOriginType.Middle;
             asteroid.Sprite = sprite;
             asteroid.Sprite.ChangeAnimation("BASE", false);
             FarseerGames.FarseerPhysics.Collisions.Vertices vertices = PhysicsScene.GetVerticesFromSprite(sprite.CurrentAnimation.SpriteSheet);

@@ -163,7 +163,7 @@ namespace SpaceGame.Objects
             if (geom2.Tag is Projectile)
                 return true;
 
-            float seconds = Convert.ToSingle(Manager.Scene.GameTime.TotalRealTime.TotalSeconds);
+            float seconds = Convert.ToSingle(Manager.Scene.GameTime.TotalGameTime.TotalSeconds);
             if (seconds - m_soundPlayedTime > 1.0f)
             {
                 m_soundPlayedTime = seconds;

@@ -17,7 +17,7 @@ namespace SpaceGame.Objects
             Name = "Planet";
             IsSearchable = false;
 
-            SpriteOrigin = SpriteOriginType.Center;
+            SpriteOrigin = SpriteOriginType.Middle;
             Sprite = Manager.Sprite.GetSpriteCopy(planetSprite);
             Sprite.ChangeAnimation("BASE", false);
 
@@ -28,7 +28,7 @@ namespace SpaceGame.Objects
             CameraDistance = 0.9f;
 
             m_shading = new SpriteObject();
-            m_shading.SpriteOrigin = SpriteOriginType.Center;
+            m_shading.SpriteOrigin = SpriteOriginType.Middle;
             m_shading.Sprite = Manager.Sprite.GetSpriteCopy(shadingSprite);
             m_shading.Sprite.ChangeAnimation("BASE", false);
             m_shading.Size = Vector2.One * 1.01f;

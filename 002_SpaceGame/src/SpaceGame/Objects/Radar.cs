@@ -60,7 +60,7 @@ namespace SpaceGame.Objects
 
         public void ShowNearObjects()
         {
-            float currentShow = Convert.ToSingle(Manager.Scene.GameTime.TotalRealTime.TotalSeconds);
+            float currentShow = Convert.ToSingle(Manager.Scene.GameTime.TotalGameTime.TotalSeconds);
             if (currentShow - m_showedNear > 10.0f)
             {
                 m_showedNear = currentShow;
@@ -125,7 +125,7 @@ namespace SpaceGame.Objects
                     srect.Width = 0.1f;
                     srect.Height = 0.1f;
                     float rotation = MathHelper.Pi + (Convert.ToSingle(MathHelper.TwoPi - Math.Atan2(dir.X, dir.Y)));
-                    m_locateSprite.Draw(srect, rotation, Depth, 0.0f, new Color(ro.Color, ro.Alpha), SpriteOriginType.Center, true, SpriteEffects.None);
+                    m_locateSprite.Draw(srect, rotation, Depth, 0.0f, new Color(ro.Color, ro.Alpha), SpriteOriginType.Middle, true, SpriteEffects.None);
                 }
             }
         }

@@ -9,18 +9,9 @@ using Microsoft.Xna.Framework.Audio;
 using SelsaNia.Objects;
 using SelsaNia.Objects.Particles;
 using SelsaNia.Objects.Sound;
-using SelsaNia.Objects.Sprites;
 using SelsaNia.Scenes;
-using SelsaNia.Graphic;
 using SelsaNia;
-using SelsaNia.Manager;
-using SelsaNia.Controls;
-using SelsaNia.Controls.Events;
-using SelsaNia.Graphic.Animations;
-using SelsaNia.Graphic.Particles;
-using SelsaNia.Input;
-using SelsaNia.Methods;
-using SelsaNia.Objects.Sprites.Animations;
+using static SelsaNia.Manager;
 using SelsaNia.States;
 using FarseerGames.FarseerPhysics.Collisions;
 using FarseerGames.FarseerPhysics.Factories;
@@ -346,7 +337,7 @@ namespace SpaceGame.Objects
                 PhysicsBody.LinearDragCoefficient = 50.0f;
 
                 // If enough time has passed.
-                if (Convert.ToSingle(Manager.Scene.GameTime.TotalRealTime.TotalSeconds) - m_respawnTimer > m_respawnTime)
+                if (Convert.ToSingle(Manager.Scene.GameTime.TotalGameTime.TotalSeconds) - m_respawnTimer > m_respawnTime)
                 {
                     // Move back into active mode.
                     m_shieldHealth = 100.0f;
@@ -408,7 +399,7 @@ namespace SpaceGame.Objects
             {
                 Fire();
             }
-            if (m_activeCommands[Convert.ToInt16(ShipCommand.Locator)])
+            if (m_activeCommands[Convert.ToInt16(ShipCommand.ShowNear)])
             {
                 Radar.ShowNearObjects();
             }
@@ -696,7 +687,7 @@ namespace SpaceGame.Objects
                 return false;
             }
 
-            float gameTimer = Convert.ToSingle(Manager.Scene.GameTime.TotalRealTime.TotalSeconds);
+            float gameTimer = Convert.ToSingle(Manager.Scene.GameTime.TotalGameTime.TotalSeconds);
 
             // Ensure the shield effect is not showing.
             if ((gameTimer - m_shieldShowTime) > 0.0f)
@@ -752,7 +743,7 @@ namespace SpaceGame.Objects
             PhysicsBody.LinearDragCoefficient = 200.0f;
 
             // Set time for it to respawn.
-            m_respawnTimer = Convert.ToSingle(Manager.Scene.GameTime.TotalRealTime.TotalSeconds);
+            m_respawnTimer = Convert.ToSingle(Manager.Scene.GameTime.TotalGameTime.TotalSeconds);
 
             // Hide the locator.
             m_locatorObject.Visible = false;

@@ -236,7 +236,7 @@ namespace SelsaNia.Screens.Net
                     else
                     {
                         // Send Packet to host to change our color
-                        localGamer.SendData(Manager.Session.GetPacketWriter(PacketType.NetLobbyChangeColor), SendDataOptions.ReliableInOrder, Manager.Session.NetworkSession.Host);
+                        localGamer.SendData(Manager.Session.GetPacketWriter((byte)PacketType.NetLobbyChangeColor), SendDataOptions.ReliableInOrder, Manager.Session.NetworkSession.Host);
                     }
                 }
             }

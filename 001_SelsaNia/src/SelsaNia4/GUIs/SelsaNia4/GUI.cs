@@ -83,7 +83,7 @@ namespace SelsaNia.Managers
         public void Draw()
         {
             m_isDrawing = true;
-            m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            m_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             var elementsByDepth = from k in m_elements.Keys orderby m_elements[k].Depth select k;
             foreach(string key in elementsByDepth)
             {

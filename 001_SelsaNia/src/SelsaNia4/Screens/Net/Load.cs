@@ -192,7 +192,7 @@ namespace SelsaNia.Screens.Net
                         {
                             if (!m_sentDoneLoading)
                             {
-                                PacketWriter pWriter = Manager.Session.GetPacketWriter(PacketType.NetLoadDoneLoading);
+                                PacketWriter pWriter = Manager.Session.GetPacketWriter((byte)PacketType.NetLoadDoneLoading);
                                 Manager.Session.NetworkSession.LocalGamers[0].SendData(pWriter, SendDataOptions.ReliableInOrder, Manager.Session.NetworkSession.Host);
                                 m_sentDoneLoading = true;
                             }
@@ -210,7 +210,7 @@ namespace SelsaNia.Screens.Net
                             {
                                     // Wait 2 seconds for everyone to get ready.
                                 m_startGameAt = Manager.Session.GetTimeElapsedSingle() + 2000;
-                                PacketWriter pWriter = Manager.Session.GetPacketWriter(PacketType.NetLoadStartGame);
+                                PacketWriter pWriter = Manager.Session.GetPacketWriter((byte)PacketType.NetLoadStartGame);
                                 pWriter.Write(m_startGameAt);
                                 ((LocalNetworkGamer)Manager.Session.NetworkSession.Host).SendData(pWriter, SendDataOptions.ReliableInOrder);
                             }

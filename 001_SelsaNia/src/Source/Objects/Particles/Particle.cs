@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using SelsaNia;
-using SelsaNia.Game;
 using SelsaNia.Managers;
 using SelsaNia.Graphics;
 
@@ -42,7 +41,7 @@ namespace SelsaNia.Objects.Particles
         #region Constructor
         public Particle(ParticleEmitter emitter, ParticleSystem system, float deltaTime)
         {
-            BlendMode = SpriteBlendMode.Additive;
+            BlendMode = BlendState.Additive;
             Recreate(emitter, system, deltaTime);
         }
         #endregion

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using SelsaNia;
-using SelsaNia.Data;
 using SelsaNia.GUIs;
 using SelsaNia.States;
 
@@ -53,7 +52,7 @@ namespace SpaceGame.States.GameStates
             TextUIElement pressToStartText = new TextUIElement(Manager.Graphic.Font, "Press START to continue");
             pressToStartText.Position = new Vector2(0.5f, 0.15f);
             pressToStartText.Size = new Vector2(3.5f, 3.5f);
-            pressToStartText.OriginType = SelsaNia.Graphics.SpriteOriginType.Center;
+            pressToStartText.OriginType = SelsaNia.Graphics.SpriteOriginType.Middle;
             rootElement.Childs.Add("StartText", pressToStartText);
         }
 

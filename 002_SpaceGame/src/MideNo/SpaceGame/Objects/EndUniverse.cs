@@ -4,7 +4,7 @@ using System.Linq;
 using FarseerGames.FarseerPhysics.Dynamics;
 using SelsaNia.Objects;
 using SelsaNia.Scenes;
-using SelsaNia.Manager;
+using static SelsaNia.Manager;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FarseerGames.FarseerPhysics.Collisions;
@@ -34,7 +34,7 @@ namespace SpaceGame.Objects
             m_swingObjects.Add(new List<Body>());
             m_swingObjects.Add(new List<Body>());
 
-            BlendMode = SpriteBlendMode.Additive;
+            BlendMode = BlendState.Additive;
         }
 
         #region DrawableObject
@@ -73,8 +73,8 @@ namespace SpaceGame.Objects
                 m_buoys[i].Size = new Vector2(0.9f, 0.9f);
                 m_buoys[i].Depth = 0.4f;
                 m_buoys[i].Sprite = Sprite.GetSpriteCopy("Buoy");
-                m_buoys[i].Sprite.ChangeAnimation("BASE");
-                m_buoys[i].SpriteOrigin = SpriteOriginType.Center;
+                m_buoys[i].Sprite.ChangeAnimation("BASE", true);
+                m_buoys[i].SpriteOrigin = SpriteOriginType.Middle;
                 AddChild(m_buoys[i]);
 
                 switch (i)

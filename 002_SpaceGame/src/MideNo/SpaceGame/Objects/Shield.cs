@@ -1,5 +1,5 @@
 using SelsaNia.Objects;
-using SelsaNia.Manager;
+using static SelsaNia.Manager;
 using Microsoft.Xna.Framework;
 using FarseerGames.FarseerPhysics.Collisions;
 
@@ -14,7 +14,7 @@ namespace SpaceGame.Objects
             Size = new Vector2(0.8f, 0.8f);
 
             Sprite = Sprite.GetSpriteCopy("Shield");
-            Sprite.ChangeAnimation("BASE");
+            Sprite.ChangeAnimation("BASE", true);
 
             Alpha = startAlpha;
 

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using SelsaNia.Objects.Sound;
 using Microsoft.Xna.Framework.Audio;
 using SpaceGame.Players;
-using SelsaNia.Manager;
+using static SelsaNia.Manager;
 using SelsaNia.Objects;
 using SelsaNia.Objects.Particles;
 
@@ -73,7 +73,7 @@ namespace SpaceGame.Objects
         {
             if (m_respawnLoop != null)
             {
-                float timer = (float)Scene.GameTime.TotalRealTime.TotalSeconds - m_ownerPlayer.Ship.RespawnTimer;
+                float timer = (float)Scene.GameTime.TotalGameTime.TotalSeconds - m_ownerPlayer.Ship.RespawnTimer;
                 if (timer > m_ownerPlayer.Ship.RespawnTime)
                 {
                     m_respawnLoop.Stop(AudioStopOptions.AsAuthored);

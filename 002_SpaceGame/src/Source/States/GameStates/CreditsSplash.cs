@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework;
 using SelsaNia.GUIs;
-using SelsaNia.Manager;
+using static SelsaNia.Manager;
 using SelsaNia.States;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Input;
 using SelsaNia;
 using SelsaNia.Graphics;
 using SelsaNia.GUIs;
-using SelsaNia.Manager;
+using static SelsaNia.Manager;
 using SelsaNia.States;
 using SpaceGame.Players;
 using SpaceGame.Maps;
@@ -98,12 +98,12 @@ namespace SpaceGame.States.GameStates
 		{
 			if (m_startTime == 0.0f)
 			{
-				m_startTime = Convert.ToSingle(Scene.GameTime.TotalRealTime.TotalSeconds);
+				m_startTime = Convert.ToSingle(Scene.GameTime.TotalGameTime.TotalSeconds);
 			}
 
 			Map map = (Map)Scene.ActiveScene;
 
-			float time = Convert.ToSingle(Scene.GameTime.TotalRealTime.TotalSeconds);
+			float time = Convert.ToSingle(Scene.GameTime.TotalGameTime.TotalSeconds);
 			float gameTime = m_timeLength - (time - m_startTime);
 
 			m_fullRootElement.Childs["TimeText"].Visible = false;

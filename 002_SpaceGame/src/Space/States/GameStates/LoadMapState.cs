@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using SelsaNia;
 using SelsaNia.Graphics;
 using SelsaNia.GUIs;
-using SelsaNia.Manager;
+using static SelsaNia.Manager;
 using SelsaNia.Scenes;
 using SelsaNia.States;
 using FarseerGames.FarseerPhysics;
@@ -48,7 +48,7 @@ namespace SpaceGame.States.GameStates
 			GUI.Elements.Add("Root", rootElement);
 
 			TextUIElement loadingText = new TextUIElement(Graphic.Font, "Loading...");
-			loadingText.OriginType = SpriteOriginType.CENTER;
+			loadingText.OriginType = SpriteOriginType.Middle;
 			loadingText.Position = new Vector2(0.5f, 0.5f);
 			loadingText.Size = new Vector2(2.0f);
 			rootElement.Childs.Add("LoadingText", loadingText);

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using SelsaNia;
 using SelsaNia.Graphics;
 using SelsaNia.GUIs;
-using SelsaNia.Manager;
+using static SelsaNia.Manager;
 using SelsaNia.States;
 using SelsaNia.Scenes;
 using FarseerGames.FarseerPhysics.Controllers;
@@ -64,44 +64,44 @@ namespace SpaceGame.States.GameStates
 
 			GraphicalUIElement backgroundBoxElement = new GraphicalUIElement(Content.Game.Load<Texture2D>("Graphics/PlayerSetup"), new Vector2(0.0f, 0.0f));
 			backgroundBoxElement.Size = new Vector2(1.0f);
-			backgroundBoxElement.OriginType = SpriteOriginType.TOPLEFT;
+			backgroundBoxElement.OriginType = SpriteOriginType.TopLeft;
 			m_rootElement.Childs.Add("BackgroundBox", backgroundBoxElement);
 
 			GraphicalUIElement selectBoxElement = new GraphicalUIElement(Sprite.GetSpriteCopy("PlayerJoin"));
 			selectBoxElement.Position = new Vector2(0.103f, 0.107f);
-			selectBoxElement.OriginType = SpriteOriginType.TOPLEFT;
+			selectBoxElement.OriginType = SpriteOriginType.TopLeft;
 			selectBoxElement.Size = new Vector2(0.394f, 0.0f);
 			selectBoxElement.Visible = false;
 			m_rootElement.Childs.Add("SelectBox", selectBoxElement);
 
 			TextUIElement buyTextElement = new TextUIElement(Graphic.Font, "Press [X] to buy this game");
 			buyTextElement.Position = new Vector2(0.5f, 0.9f);
-			buyTextElement.OriginType = SpriteOriginType.BOTTOM;
+			buyTextElement.OriginType = SpriteOriginType.BottomMiddle;
 			buyTextElement.Size = new Vector2(1.5f);
 			buyTextElement.Visible = Guide.IsTrialMode;
 			m_rootElement.Childs.Add("BuyText", buyTextElement);
 
 			TextUIElement temp = null;
 			temp = new TextUIElement(Graphic.Font, "Test");
-			temp.OriginType = SpriteOriginType.CENTERLEFT;
+			temp.OriginType = SpriteOriginType.Left;
 			temp.Size = new Vector2(1.5f);
 			temp.Position = new Vector2(0.12f, 0.21f);
 			m_rootElement.Childs.Add("Player1", temp);
 
 			temp = new TextUIElement(Graphic.Font, "Test");
-			temp.OriginType = SpriteOriginType.CENTERLEFT;
+			temp.OriginType = SpriteOriginType.Left;
 			temp.Size = new Vector2(1.5f);
 			temp.Position = new Vector2(0.12f, 0.40f);
 			m_rootElement.Childs.Add("Player2", temp);
 
 			temp = new TextUIElement(Graphic.Font, "Test");
-			temp.OriginType = SpriteOriginType.CENTERLEFT;
+			temp.OriginType = SpriteOriginType.Left;
 			temp.Size = new Vector2(1.5f);
 			temp.Position = new Vector2(0.12f, 0.59f);
 			m_rootElement.Childs.Add("Player3", temp);
 
 			temp = new TextUIElement(Graphic.Font, "Test");
-			temp.OriginType = SpriteOriginType.CENTERLEFT;
+			temp.OriginType = SpriteOriginType.Left;
 			temp.Size = new Vector2(1.5f);
 			temp.Position = new Vector2(0.12f, 0.8f);
 			m_rootElement.Childs.Add("Player4", temp);

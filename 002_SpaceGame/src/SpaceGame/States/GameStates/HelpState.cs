@@ -3,15 +3,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SelsaNia;
-using SelsaNia.GameResources;
 using SelsaNia.Graphics;
-using SelsaNia.Interaction;
 using SelsaNia.Objects;
-using SelsaNia.Objects.Cameras;
 using SelsaNia.Scenes;
 using SelsaNia.States;
 using SelsaNia.GUIs;
-using SelsaNia.Extensions;
 
 namespace SpaceGame.States.GameStates
 {
@@ -38,7 +34,7 @@ namespace SpaceGame.States.GameStates
 
             GraphicalUIElement background = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphics/HowToPlay"), new Vector2(0.0f, 0.0f));
             background.Size = new Vector2(1.0f);
-            background.OriginType = SpriteOriginType.TOPLEFT;
+            background.OriginType = SpriteOriginType.TopLeft;
             root.Childs.Add("Background", background);
         }
 

@@ -2,15 +2,12 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SelsaNia;
-using SelsaNia.Extensions;
 using SelsaNia.Graphics;
-using SelsaNia.Interaction;
 using SelsaNia.Objects;
 using SelsaNia.Objects.Particles;
 using SelsaNia.Objects.Sound;
 using SelsaNia.Scenes;
 using SelsaNia.States;
-using SelsaNia.GameResources;
 using SelsaNia.GUIs;
 
 namespace SpaceGame.States.GameStates
@@ -37,7 +34,7 @@ namespace SpaceGame.States.GameStates
             Manager.GUI.Elements.Add("Root", root);
 
             TextUIElement loadingText = new TextUIElement(Manager.Graphic.Font, "Loading...");
-            loadingText.OriginType = SpriteOriginType.CENTER;
+            loadingText.OriginType = SpriteOriginType.Middle;
             loadingText.Position = new Vector2(0.5f);
             loadingText.Size = new Vector2(2.0f);
             root.Childs.Add("LoadingText", loadingText);

@@ -5,7 +5,6 @@ using SpaceGame.Objects;
 using SpaceGame.Players;
 
 using SelsaNia;
-using SelsaNia.Input;
 using SelsaNia.States;
 
 namespace SpaceGame.States.PlayerStates

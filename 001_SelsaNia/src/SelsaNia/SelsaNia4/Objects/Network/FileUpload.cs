@@ -74,7 +74,7 @@ namespace SelsaNia.Objects.Network
             }
             m_queued = false;
             m_sendingStarted = true;
-            PacketWriter pWriter = Manager.Session.GetPacketWriter(Objects.Network.PacketType.FileUploadStart);
+            PacketWriter pWriter = Manager.Session.GetPacketWriter((byte)Objects.Network.PacketType.FileTransferStarted);
             pWriter.Write(m_filename);
             m_from.SendData(pWriter, SendDataOptions.Reliable | SendDataOptions.InOrder, m_to);
         }
@@ -98,7 +98,7 @@ namespace SelsaNia.Objects.Network
             }
             m_queued = false;
             m_sendingStarted = true;
-            PacketWriter pWriter = Manager.Session.GetPacketWriter(Objects.Network.PacketType.FileUploadStart);
+            PacketWriter pWriter = Manager.Session.GetPacketWriter((byte)Objects.Network.PacketType.FileTransferStarted);
             pWriter.Write(m_filename);
             m_from.SendData(pWriter, SendDataOptions.Reliable | SendDataOptions.InOrder, m_to);
         }
@@ -118,7 +118,7 @@ namespace SelsaNia.Objects.Network
                     m_sendingFinished = true;
 
                     // Notify the gamer we have finished sending the file.
-                    PacketWriter pWriter = Manager.Session.GetPacketWriter(Objects.Network.PacketType.FileUploadFinish);
+                    PacketWriter pWriter = Manager.Session.GetPacketWriter((byte)Objects.Network.PacketType.FileTransferFinished);
                     m_from.SendData(pWriter, SendDataOptions.Reliable | SendDataOptions.InOrder, m_to);
                 }
                 else
@@ -134,7 +134,7 @@ namespace SelsaNia.Objects.Network
                     m_fileStream.Read(fileBytes, 0, bytesLeftToBeSent);
 
                     // Send the remaining data.
-                    PacketWriter pWriter = Manager.Session.GetPacketWriter(Objects.Network.PacketType.FileUploadData);
+                    PacketWriter pWriter = Manager.Session.GetPacketWriter((byte)Objects.Network.PacketType.FileTransferBytes);
                     pWriter.Write(bytesLeftToBeSent);
                     pWriter.Write(fileBytes);
                     m_from.SendData(pWriter, SendDataOptions.Reliable | SendDataOptions.InOrder, m_to);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using SelsaNia.States;
 using SpaceGame.Players;
 using SelsaNia.GUIs;
-using SelsaNia.Manager;
+using static SelsaNia.Manager;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -48,7 +48,7 @@ namespace SpaceGame.States.GameStates
             GUI.Elements.Add("Root", m_rootElement);
 
             GraphicalUIElement background = new GraphicalUIElement(Content.Game.Load<Texture2D>("Graphics/EndScreen"), new Vector2(0, 0));
-            background.OriginType = SpriteOriginType.UpperLeft;
+            background.OriginType = SpriteOriginType.TopLeft;
             background.Size = new Vector2(1, 1);
             m_rootElement.Childs.Add("Background", background);
 
@@ -103,7 +103,7 @@ namespace SpaceGame.States.GameStates
             {
                 TextUIElement top3Name = new TextUIElement(Manager.Graphic.Font, player.Name);
 
-                top3Name.OriginType = SpriteOriginType.CenterLeft;
+                top3Name.OriginType = SpriteOriginType.Left;
                 top3Name.Size = new Vector2(2, 2);
                 top3Name.Position = new Vector2(0.12f, DrawHeight + 0.15f * count);
                 top3Name.Color = player.Color;
@@ -112,7 +112,7 @@ namespace SpaceGame.States.GameStates
 
                 TextUIElement top3Score = new TextUIElement(Manager.Graphic.Font, player.GUI.Childs["Score"].Text);
 
-                top3Score.OriginType = SpriteOriginType.CenterRight;
+                top3Score.OriginType = SpriteOriginType.Right;
                 top3Score.Size = new Vector2(2, 2);
                 top3Score.Position = new Vector2(0.48f, DrawHeight + 0.15f * count);
 
