@@ -2,7 +2,6 @@
 // written only from how the SelsaNia engine and SpaceGame call Farseer Physics 2.
 namespace FarseerGames.FarseerPhysics.Dynamics
 {
-    using System;
     using FarseerGames.FarseerPhysics.Mathematics;
     using Microsoft.Xna.Framework;
 
@@ -64,14 +63,14 @@ namespace FarseerGames.FarseerPhysics.Dynamics
         private float m_angularImpulse;
 
         /// <summary>
-        /// Force applied by callers, kept while a simulator update runs its sub-steps.
+        /// Force applied by controllers and springs during the current sub-step only.
         /// </summary>
-        private Vector2 m_appliedForce;
+        private Vector2 m_stepForce;
 
         /// <summary>
-        /// Torque applied by callers, kept while a simulator update runs its sub-steps.
+        /// Torque applied by controllers and springs during the current sub-step only.
         /// </summary>
-        private float m_appliedTorque;
+        private float m_stepTorque;
 
         /// <summary>
         /// True when the body never moves.
@@ -283,7 +282,6 @@ namespace FarseerGames.FarseerPhysics.Dynamics
         public void ClearForce()
         {
             m_force = Vector2.Zero;
-            m_appliedForce = Vector2.Zero;
         }
 
         /// <summary>
@@ -301,7 +299,6 @@ namespace FarseerGames.FarseerPhysics.Dynamics
         public void ClearTorque()
         {
             m_torque = 0;
-            m_appliedTorque = 0;
         }
 
         /// <summary>
@@ -355,60 +352,48 @@ namespace FarseerGames.FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// Applies a world force at a world point (used by controllers and springs during a sub-step).
+        /// Applies a world force at a world point for the current sub-step only (used by controllers and springs).
         /// </summary>
         /// <param name="force">Force in world coordinates.</param>
         /// <param name="worldPoint">Point of application in world coordinates.</param>
         internal void ApplyForceAtWorldPoint(Vector2 force, Vector2 worldPoint)
         {
-            m_force += force;
-            m_torque += PlaneGeometry.Cross(worldPoint - m_position, force);
+            m_stepForce += force;
+            m_stepTorque += PlaneGeometry.Cross(worldPoint - m_position, force);
         }
 
         /// <summary>
-        /// Remembers the caller-applied force and torque at the start of a simulator update.
-        /// </summary>
-        internal void BeginUpdate()
-        {
-            m_appliedForce = m_force;
-            m_appliedTorque = m_torque;
-        }
-
-        /// <summary>
-        /// Resets force and torque to the caller-applied ones at the start of a sub-step.
+        /// Starts a sub-step: the controller and spring forces of the previous sub-step are used up.
         /// </summary>
         internal void BeginStep()
         {
-            m_force = m_appliedForce;
-            m_torque = m_appliedTorque;
+            m_stepForce = Vector2.Zero;
+            m_stepTorque = 0;
         }
 
         /// <summary>
-        /// Integrates one sub-step: impulses (first sub-step only), force, gravity, drag, then position and rotation.
+        /// Integrates one sub-step: waiting impulses, then force, gravity and drag into the velocities,
+        /// then the velocities into position and rotation. Static bodies only drop their impulses.
         /// </summary>
         /// <param name="gravity">Simulator gravity.</param>
         /// <param name="step">Sub-step length in seconds.</param>
-        /// <param name="firstStep">True on the first sub-step of an update.</param>
-        internal void Integrate(Vector2 gravity, float step, bool firstStep)
+        internal void Integrate(Vector2 gravity, float step)
         {
+            float inverseMass = InverseMass;
+            float inverseMomentOfInertia = InverseMomentOfInertia;
+
+            m_linearVelocity += m_impulse * inverseMass;
+            m_angularVelocity += m_angularImpulse * inverseMomentOfInertia;
+            m_impulse = Vector2.Zero;
+            m_angularImpulse = 0;
+
             if (m_isStatic)
             {
                 return;
             }
 
-            float inverseMass = InverseMass;
-            float inverseMomentOfInertia = InverseMomentOfInertia;
-
-            if (firstStep)
-            {
-                m_linearVelocity += m_impulse * inverseMass;
-                m_angularVelocity += m_angularImpulse * inverseMomentOfInertia;
-                m_impulse = Vector2.Zero;
-                m_angularImpulse = 0;
-            }
-
-            Vector2 force = m_force - m_linearDragCoefficient * m_linearVelocity;
-            float torque = m_torque - m_rotationalDragCoefficient * m_angularVelocity;
+            Vector2 force = m_force + m_stepForce - m_linearDragCoefficient * m_linearVelocity;
+            float torque = m_torque + m_stepTorque - m_rotationalDragCoefficient * m_angularVelocity;
 
             m_linearVelocity += force * inverseMass * step;
             if (!m_ignoreGravity && inverseMass != 0)
@@ -423,13 +408,13 @@ namespace FarseerGames.FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// Ends a simulator update: forces and torque are used up and waiting impulses are dropped.
+        /// Ends a simulator update: the forces and torque applied by callers are used up.
         /// </summary>
         internal void EndUpdate()
         {
             ClearForce();
             ClearTorque();
-            ClearImpulse();
+            BeginStep();
         }
 
         /// <summary>
