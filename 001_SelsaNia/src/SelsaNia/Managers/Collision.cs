@@ -64,7 +64,7 @@ namespace SelsaNia.Managers
                     {
                         TileMap temp = (TileMap)m_collisionObjects[i];
 
-                        foreach (Tile tile in temp.Tiles)
+                        foreach (Objects.Tile tile in temp.Tiles)
                         {
                             if (tile.Blocked)
                             {
@@ -234,7 +234,7 @@ namespace SelsaNia.Managers
                 {
                     TileMap temp = (TileMap)m_collisionObjects[i];
 
-                    foreach (Tile tile in temp.Tiles)
+                    foreach (Objects.Tile tile in temp.Tiles)
                     {
                         if (tile.Blocked)
                         {
@@ -288,7 +288,7 @@ namespace SelsaNia.Managers
                 {
                     TileMap tileMap = (TileMap)m_collisionObjects[i];
 
-                    foreach (Tile tile in tileMap.Tiles)
+                    foreach (Objects.Tile tile in tileMap.Tiles)
                     {
                         if (tile.Blocked)
                         {

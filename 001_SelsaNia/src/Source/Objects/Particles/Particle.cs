@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using SelsaNia;
-using SelsaNia.Managers;
 using SelsaNia.Graphics;
 
 #endregion
