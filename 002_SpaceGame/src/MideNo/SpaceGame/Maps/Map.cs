@@ -6,6 +6,7 @@ using SelsaNia.Scenes;
 using SpaceGame.Players;
 using SpaceGame.Objects;
 using SelsaNia.GUIs;
+using SelsaNia;
 using static SelsaNia.Manager;
 using Microsoft.Xna.Framework.Graphics;
 using SelsaNia.Graphics;
@@ -43,7 +44,7 @@ namespace SpaceGame.Maps
                     tile.Name = "Background " + i + "x" + i2;
                     tile.IsSearchable = false;
                     tile.SpriteOrigin = SpriteOriginType.Middle;
-                    tile.Sprite = Sprite.GetSpriteCopy("Space");
+                    tile.Sprite = Manager.Sprite.GetSpriteCopy("Space");
                     tile.Sprite.ChangeAnimation("BASE", true);
                     tile.Position = new Vector2((-width * (backgroundMapWidth / 2) + (width / 2) + width * i), (-width * (backgroundMapWidth / 2) + (width / 2) + width * i2));
                     tile.Size = new Vector2(width, width);
@@ -63,7 +64,7 @@ namespace SpaceGame.Maps
             galaxy.Name = "Galaxy";
             galaxy.IsSearchable = false;
             galaxy.SpriteOrigin = SpriteOriginType.Middle;
-            galaxy.Sprite = Sprite.GetSpriteCopy("Galaxy");
+            galaxy.Sprite = Manager.Sprite.GetSpriteCopy("Galaxy");
             galaxy.Sprite.ChangeAnimation("BASE", true);
             galaxy.Size = Vector2.One / 2;
             galaxy.Depth = 0.999f;

@@ -4,6 +4,7 @@ using System.Linq;
 using FarseerGames.FarseerPhysics.Dynamics;
 using SelsaNia.Objects;
 using SelsaNia.Scenes;
+using SelsaNia;
 using static SelsaNia.Manager;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -72,7 +73,7 @@ namespace SpaceGame.Objects
                 m_buoys[i] = new SpriteObject();
                 m_buoys[i].Size = new Vector2(0.9f, 0.9f);
                 m_buoys[i].Depth = 0.4f;
-                m_buoys[i].Sprite = Sprite.GetSpriteCopy("Buoy");
+                m_buoys[i].Sprite = Manager.Sprite.GetSpriteCopy("Buoy");
                 m_buoys[i].Sprite.ChangeAnimation("BASE", true);
                 m_buoys[i].SpriteOrigin = SpriteOriginType.Middle;
                 AddChild(m_buoys[i]);

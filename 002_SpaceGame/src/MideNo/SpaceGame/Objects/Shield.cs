@@ -1,4 +1,5 @@
 using SelsaNia.Objects;
+using SelsaNia;
 using static SelsaNia.Manager;
 using Microsoft.Xna.Framework;
 using FarseerGames.FarseerPhysics.Collisions;
@@ -13,7 +14,7 @@ namespace SpaceGame.Objects
         {
             Size = new Vector2(0.8f, 0.8f);
 
-            Sprite = Sprite.GetSpriteCopy("Shield");
+            Sprite = Manager.Sprite.GetSpriteCopy("Shield");
             Sprite.ChangeAnimation("BASE", true);
 
             Alpha = startAlpha;
@@ -23,7 +24,7 @@ namespace SpaceGame.Objects
 
         public override void Update(float deltaTime)
         {
-            Rotation = m_rotation - Parent.Rotation;
+            Rotation = m_rotation - ((TransformObject)Parent).Rotation;
 
             Alpha -= deltaTime;
 

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using SelsaNia.Objects.Sound;
 using Microsoft.Xna.Framework.Audio;
 using SpaceGame.Players;
+using SelsaNia;
 using static SelsaNia.Manager;
 using SelsaNia.Objects;
 using SelsaNia.Objects.Particles;
@@ -29,7 +30,7 @@ namespace SpaceGame.Objects
             Size = new Vector2(1.2f, 1.2f);
             Depth = 0.7f;
             CameraDistance = 0.0f;
-            Sprite = Sprite.GetSpriteCopy("Base");
+            Sprite = Manager.Sprite.GetSpriteCopy("Base");
             Sprite.ChangeAnimation("Rotation", false);
             RotationAnimations.Add("Rotation");
             RotationAnimations.Add("Rotation");
@@ -37,17 +38,17 @@ namespace SpaceGame.Objects
             RotationAnimations.Add("Rotation");
             ConnectFrameNumberWithRotation = true;
 
-            m_gateParticleSystem = Particle.GetParticleSystemCopy("Wormhole");
+            m_gateParticleSystem = Manager.Particle.GetParticleSystemCopy("Wormhole");
             m_gateParticleSystem.ParticleEmitters[0].StartColor1 = color;
             m_gateParticleSystem.ParticleDepth = 0.7f;
             m_gateParticleSystem.ParticleCameraDistance = 0f;
             AddChild(m_gateParticleSystem);
             m_gateParticleSystem.Start();
 
-            m_captureParticleSystem = Particle.GetParticleSystemCopy("CaptureEffect");
+            m_captureParticleSystem = Manager.Particle.GetParticleSystemCopy("CaptureEffect");
             AddChild(m_captureParticleSystem);
 
-            m_respawnParticleSystem = Particle.GetParticleSystemCopy("Respawn");
+            m_respawnParticleSystem = Manager.Particle.GetParticleSystemCopy("Respawn");
             AddChild(m_respawnParticleSystem);
 
             m_respawnSound = new SoundEmitter("Main", "RespawnCharge", true);
@@ -73,7 +74,7 @@ namespace SpaceGame.Objects
         {
             if (m_respawnLoop != null)
             {
-                float timer = (float)Scene.GameTime.TotalGameTime.TotalSeconds - m_ownerPlayer.Ship.RespawnTimer;
+                float timer = (float)Manager.Scene.GameTime.TotalGameTime.TotalSeconds - m_ownerPlayer.Ship.RespawnTimer;
                 if (timer > m_ownerPlayer.Ship.RespawnTime)
                 {
                     m_respawnLoop.Stop(AudioStopOptions.AsAuthored);

@@ -64,8 +64,8 @@ namespace SpaceGame.States.GameStates
 			if (m_drawed == true)
 			{
 				Map map = new Map(m_players);
-				Scene.LoadedScenes.Add("SpaceMap", map);
-				Scene.SetActiveScene("SpaceMap");
+				Manager.Scene.LoadedScenes.Add("SpaceMap", map);
+				Manager.Scene.SetActiveScene("SpaceMap");
 
 				foreach (Player player in m_players)
 				{

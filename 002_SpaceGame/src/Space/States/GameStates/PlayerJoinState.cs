@@ -67,7 +67,7 @@ namespace SpaceGame.States.GameStates
 			backgroundBoxElement.OriginType = SpriteOriginType.TopLeft;
 			m_rootElement.Childs.Add("BackgroundBox", backgroundBoxElement);
 
-			GraphicalUIElement selectBoxElement = new GraphicalUIElement(Sprite.GetSpriteCopy("PlayerJoin"));
+			GraphicalUIElement selectBoxElement = new GraphicalUIElement(Manager.Sprite.GetSpriteCopy("PlayerJoin"));
 			selectBoxElement.Position = new Vector2(0.103f, 0.107f);
 			selectBoxElement.OriginType = SpriteOriginType.TopLeft;
 			selectBoxElement.Size = new Vector2(0.394f, 0.0f);
