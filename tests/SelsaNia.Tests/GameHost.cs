@@ -42,17 +42,22 @@ namespace SelsaNia.Tests
         private static TestGame sm_game;
         private static List<Keys> sm_keys;
 
-        static GameHost()
+        private static Thread sm_thread;
+
+        /// <summary>
+        /// Starts the game's thread and the game, once.
+        /// </summary>
+        private static void Start()
         {
-            Thread thread = new Thread(() =>
+            sm_thread = new Thread(() =>
             {
                 foreach (Action action in sm_work.GetConsumingEnumerable())
                 {
                     action();
                 }
             });
-            thread.IsBackground = true;
-            thread.Start();
+            sm_thread.IsBackground = true;
+            sm_thread.Start();
             Run(() =>
             {
                 sm_game = new TestGame();
@@ -71,6 +76,10 @@ namespace SelsaNia.Tests
         /// </summary>
         public static void Run(Action action)
         {
+            lock (sm_work)
+            {
+                if (sm_thread == null) Start();
+            }
             ExceptionDispatchInfo failure = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
