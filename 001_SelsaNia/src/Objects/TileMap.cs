@@ -252,13 +252,13 @@ namespace SelsaNia.Objects
                     switch (direction)
                     {
                         case HitTestDirection.Top:
-                            return new HitTestResult(new Vector2(position.X, Position.Y + tile.Y * m_tileHeight + m_tileHeight/2.0f), tile);
+                            return new HitTestResult(new Vector2(position.X, Position.Y + tile.Y * m_tileHeight - m_tileHeight/2.0f), tile);
                         case HitTestDirection.Bottom:
-                            return new HitTestResult(new Vector2(position.X, Position.Y + (tile.Y + 1) * m_tileHeight + m_tileHeight/2.0f), tile);
+                            return new HitTestResult(new Vector2(position.X, Position.Y + (tile.Y + 1) * m_tileHeight - m_tileHeight/2.0f), tile);
                         case HitTestDirection.Left:
                             return new HitTestResult(new Vector2(Position.X + tile.X * m_tileWidth - m_tileWidth/2.0f, position.Y), tile);
                         case HitTestDirection.Right:
-                            return new HitTestResult(new Vector2(Position.X + (tile.X + 1) * m_tileWidth - m_tileWidth, position.Y), tile);
+                            return new HitTestResult(new Vector2(Position.X + (tile.X + 1) * m_tileWidth - m_tileWidth/2.0f, position.Y), tile);
                     }
                 }
             }
@@ -286,7 +286,7 @@ namespace SelsaNia.Objects
                             case HitTestDirection.Left:
                                 return new HitTestResult( new Vector2( Position.X + tile.X * m_tileWidth - m_tileWidth / 2.0f, position.Y ), tile );
                             case HitTestDirection.Right:
-                                return new HitTestResult( new Vector2( Position.X + ( tile.X + 1 ) * m_tileWidth - m_tileWidth, position.Y ), tile );
+                                return new HitTestResult( new Vector2( Position.X + ( tile.X + 1 ) * m_tileWidth - m_tileWidth / 2.0f, position.Y ), tile );
                         }
                     }
                 }
