@@ -141,6 +141,11 @@ namespace SelsaNia.Graphics
         public string Name { get { return m_cName; } set { Manager.Sprite.Sheets.Remove(m_cName); m_cName = value; Manager.Sprite.Sheets.Add(m_cName, this); } }
 
         /// <summary>
+        /// The name of the asset
+        /// </summary>
+        public string AssetName { get { return m_cAssetName; } set { m_cAssetName = value; } }
+
+        /// <summary>
         /// The texture
         /// </summary>
         public Texture2D Texture

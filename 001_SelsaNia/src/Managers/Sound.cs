@@ -121,10 +121,10 @@ namespace SelsaNia.Managers
                 Vector2 averageLocation = Vector2.Zero;
                 foreach (SoundListener sListener in m_activeListeners)
                 {
-                    averageLocation += new Vector2(sListener.Listener.Position.X, sListener.Listener.Position.Y);
+                    averageLocation += new Vector2(sListener.Listener.Position.X, sListener.Listener.Position.Z);
                 }
                 averageLocation /= m_activeListeners.Count;
-                listener.Position = new Vector3(averageLocation, 0.0f);
+                listener.Position = new Vector3(averageLocation.X, 0.0f, averageLocation.Y);
             }
             return listener;
         }

@@ -65,6 +65,7 @@ namespace SelsaNia.Managers
         {
             SpriteSheet sheet = new SpriteSheet(content.Load<Texture2D>(assetName), width, height);
             sheet.Name = name;
+            sheet.AssetName = assetName;
 
             if (autoSprite)
             {
