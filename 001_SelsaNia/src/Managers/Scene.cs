@@ -99,9 +99,10 @@ namespace SelsaNia.Managers
 
         public void SetActiveScene( string name )
         {
-            if(m_activeScene!=null && m_activeScene !=null)
-                m_activeScene.Root.UpdateChildInfoFromParent( );
+            Scenes.Scene tempSc = m_activeScene;
             m_activeScene = m_loadedScenes[ name ];
+            if(tempSc!=null && tempSc !=m_activeScene)
+                tempSc.Root.UpdateChildInfoFromParent( );
             if ( m_activeScene != null )
                 m_activeScene.Root.UpdateChildInfoFromParent( );
         }
