@@ -101,7 +101,7 @@ namespace SelsaNia.Managers
         {
             Scenes.Scene tempSc = m_activeScene;
             m_activeScene = m_loadedScenes[ name ];
-            if(tempSc!=null)
+            if(tempSc!=null && tempSc !=m_activeScene)
                 tempSc.Root.UpdateChildInfoFromParent( );
             if ( m_activeScene != null )
                 m_activeScene.Root.UpdateChildInfoFromParent( );
