@@ -124,7 +124,7 @@ namespace SelsaNia.Managers
         {
             if (m_session == null)
             {
-                m_session = NetworkSession.Create(m_sessionType, players, 4, 0, null);
+                m_session = NetworkSession.Create(m_sessionType, players, m_maxPlayers, 0, null);
             }
         }
 
@@ -135,6 +135,7 @@ namespace SelsaNia.Managers
                 m_session.Dispose();
                 m_session = null;
             }
+            ClearTimer();
         }
 
         public void StartFindSessions(List<SignedInGamer> players)
@@ -180,8 +181,8 @@ namespace SelsaNia.Managers
             {
                 if (m_isJoiningInvited)
                 {
-                    m_session = NetworkSession.EndJoinInvited(result);
                     m_isJoiningInvited = false;
+                    m_session = NetworkSession.EndJoinInvited(result);
                 }
                 else m_session = NetworkSession.EndJoin(result);
             }

@@ -144,11 +144,8 @@ namespace SelsaNia.Screens.Net
             }
 
 
-            if (m_players.Count == 0)
-            {
-                // CREATE PLAYER OBJECTS
-                CreatePlayers(Manager.Session.NetworkSession.AllGamers.ToList());
-            }
+            // Player objects are created by GamerJoined, raised for every gamer of the new session
+            m_players.Clear();
 
             // Update player list
             UpdatePlayerGUI();

@@ -84,6 +84,21 @@ namespace SelsaNia.Screens.Net
         }
 
         /// <summary>
+        /// Called when the screen is left: stops listening to the session's events.
+        /// </summary>
+        public override void Deactivate()
+        {
+            base.Deactivate();
+            if (Manager.Session.HasActiveSession)
+            {
+                Manager.Session.NetworkSession.GameStarted -= GameStarted;
+                Manager.Session.NetworkSession.GamerJoined -= GamerJoined;
+                Manager.Session.NetworkSession.GamerLeft -= GamerLeft;
+                Manager.Session.NetworkSession.SessionEnded -= SessionEnded;
+            }
+        }
+
+        /// <summary>
         /// Called every update to update this screen.
         /// </summary>
         /// <param name="deltaTime">Time that passed since the last update.</param>
