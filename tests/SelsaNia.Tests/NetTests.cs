@@ -259,7 +259,7 @@ namespace SelsaNia.Tests
         }
 
         [Fact]
-        public void L16_LocalLobbyMenusCheckThePlayerCount()
+        public void L16_LocalLobbyPlayersJoinAndLeaveWithXAndMenusCheckTheirCount()
         {
             GameHost.Run(() =>
             {
@@ -273,7 +273,13 @@ namespace SelsaNia.Tests
                 Press(Buttons.DPadDown, Buttons.A, Buttons.A);
                 AssertPopUp("Too many players have joined");
                 Assert.Null(Manager.Session.NetworkSession);
-                AssertOn("LocalLobby");
+
+                // X again: the fourth leaves, and the three others make the session
+                Step(3, Buttons.X);
+                Press(Buttons.A);
+                AssertOn("GameLobby");
+                Assert.Equal(NetworkSessionType.SystemLink, Manager.Session.Type);
+                Assert.Equal(3, Manager.Session.NetworkSession.LocalGamers.Count);
             });
         }
 
