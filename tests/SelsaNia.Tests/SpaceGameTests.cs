@@ -1,0 +1,288 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using SelsaNia.GUIs;
+using SelsaNia.Objects;
+using SelsaNia.States;
+using SpaceGame.Maps;
+using SpaceGame.Objects;
+using SpaceGame.Players;
+using SpaceGame.States.GameStates;
+using SpaceGame.States.PlayerStates;
+using Xunit;
+
+namespace SelsaNia.Tests
+{
+    /// <summary>
+    /// SpaceGame's jobs G1-G13, played through the real game's states with keys, gamepad states and frames.
+    /// </summary>
+    public class SpaceGameTests
+    {
+        #region Helpers
+        private static State<SpaceGame.SpaceGame> Current { get { return GameHost.Game.StateMachine.CurrentState; } }
+
+        private static UIElement Gui(string root, string child) { return Manager.GUI.Elements[root].Childs[child]; }
+
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>Runs frames of 0.1 s for the given time.</summary>
+        private static void Wait(float seconds, float step = 0.1f)
+        {
+            GameHost.Frames((int)Math.Round(seconds / step), step);
+        }
+
+        /// <summary>Fresh managers, the game's loading state, credits skipped with Enter: ends on the splash screen.</summary>
+        private static void Boot()
+        {
+            Guide.SimulateTrialMode = false;
+            Manager.Initialize(GameHost.Game);
+            PlayerJoinState.Instance(new List<Player>());
+            GameHost.Game.StateMachine.ChangeState(LoadGameState.Instance());
+            for (int i = 0; i < 50 && !(Current is SplashScreenState); i++)
+            {
+                Wait(0.6f);
+                if (Current is CreditsSplash) GameHost.Press(Keys.Enter);
+            }
+        }
+
+        /// <summary>Presses Enter once the screen's half second has passed.</summary>
+        private static void Enter()
+        {
+            Wait(0.6f);
+            GameHost.Press(Keys.Enter);
+        }
+
+        /// <summary>Runs the game's state machine one 0.1 s step per frame with a gamepad holding the buttons.</summary>
+        private static void Pad(int index, int frames, params Buttons[] buttons)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                Manager.Input.StartUpdate();
+                Manager.Input.NewGamePadStates[index] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons);
+                GameHost.Game.StateMachine.Update(0.1f);
+                Manager.Input.EndUpdate();
+            }
+        }
+
+        /// <summary>Boots, goes on to player join and lets keys (or gamepad 1 for Buttons.A) join.</summary>
+        private static List<Player> Join(bool pad, params Keys[] keys)
+        {
+            Boot();
+            Enter();
+            Enter();
+            Enter();
+            foreach (Keys key in keys) GameHost.Press(key);
+            if (pad) { Pad(0, 1, Buttons.A); Pad(0, 1); }
+            return Field<List<Player>>(PlayerJoinState.Instance(), "m_addedPlayers");
+        }
+
+        /// <summary>Starts the match from player join; returns the map before its first update.</summary>
+        private static Map Start()
+        {
+            Enter();
+            for (int i = 0; i < 10 && !(Current is InGameState); i++) GameHost.Frames(1);
+            return (Map)Manager.Scene.ActiveScene;
+        }
+
+        private static List<T> Find<T>(Map map) where T : TransformObject
+        {
+            List<TransformObject> all = new List<TransformObject>();
+            map.GetObjectsInRange(ref all, map.Root, Vector2.Zero, 1000);
+            return all.FindAll(o => o is T).ConvertAll(o => (T)o);
+        }
+
+        private static void FullGame(bool full)
+        {
+            typeof(Guide).GetProperty("TestFullGame", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, full);
+        }
+        #endregion
+
+        [Fact]
+        public void G1_BootLoadsEverythingAndEndsOnSplashScreen()
+        {
+            GameHost.Run(() =>
+            {
+                Boot();
+                Assert.IsType<SplashScreenState>(Current);
+                Assert.Equal("Press START to continue", Gui("Root", "StartText").Text);
+                Assert.Equal(360, Manager.Sprite.Sprites["Ship"].Animations["Rotation"].NumberOfFrames);
+                foreach (string sprite in new[] { "Base", "Asteroid1", "Asteroid2", "Asteroid3", "Shield", "Moon", "Space", "Projectile", "Locator", "ShipColor", "PlanetTexture", "PlanetShading", "Galaxy", "Buoy", "PlayerJoin" })
+                    Assert.True(Manager.Sprite.Sprites.ContainsKey(sprite), sprite);
+                foreach (string system in new[] { "Exhaust", "Thruster", "Explosion", "AsteroidExplosion", "Wormhole", "CaptureEffect", "Respawn", "ShipExplosion", "TractorBeam", "ProjectileTrail", "RadarBleep", "Boost", "BoostReady", "Laser" })
+                    Assert.NotEmpty(Manager.Particle.GetParticleSystemCopy(system).ParticleEmitters);
+                foreach (string cue in new[] { "MenuStart", "MenuJoin", "MenuLeave", "AnnouncerWinner", "ShipEngine", "ShipFireWeapon", "TractorBeam", "Boost", "Explosion", "RespawnCharge" })
+                    Assert.Equal(cue, Manager.Sound.GetCue("Main", cue).Name);
+                var templates = Field<Dictionary<int, List<Asteroid>>>(Manager.Get<SpaceGame.Managers.Asteroid>("Asteroid"), "m_asteroids");
+                Assert.Equal(new[] { 3, 3, 3, 3 }, new[] { templates[0].Count, templates[1].Count, templates[2].Count, templates[3].Count });
+                Assert.Equal(new[] { 1000f, 500f, 250f, 125f }, new[] { templates[0][2].HitPoints, templates[1][1].HitPoints, templates[2][0].HitPoints, templates[3][2].HitPoints });
+            });
+        }
+
+        [Theory]
+        [InlineData(false, false, typeof(TrialState))]
+        [InlineData(true, false, typeof(HelpState))]
+        [InlineData(true, true, typeof(TrialState))]
+        public void G2_EnterOnSplashGoesToTrialWhileTrialModeElseHelp(bool full, bool simulateTrial, Type expected)
+        {
+            GameHost.Run(() =>
+            {
+                try
+                {
+                    FullGame(full);
+                    Boot();
+                    if (simulateTrial) GameHost.Press(Keys.T);
+                    Enter();
+                    Assert.IsType(expected, Current);
+                    if (Current is TrialState) Enter();
+                    Assert.IsType<HelpState>(Current);
+                    Enter();
+                    Assert.IsType<PlayerJoinState>(Current);
+                }
+                finally { FullGame(false); Guide.SimulateTrialMode = false; }
+            });
+        }
+
+        [Fact]
+        public void G3_TrialJoinsOnlyTheFirstPlayer()
+        {
+            GameHost.Run(() =>
+            {
+                List<Player> players = Join(true, Keys.Q, Keys.B);
+                Assert.Equal(new[] { "Keyboard 2", "Keyboard 1" }, players.ConvertAll(p => p.Name));
+                Assert.Equal(new[] { Color.Red, Color.Green }, players.ConvertAll(p => p.Color));
+                Assert.Equal("Keyboard 1", Gui("Root", "Player2").Text);
+                Assert.False(Gui("Root", "Player3").Visible);
+                Assert.True(Gui("Root", "BuyText").Visible);
+                GameHost.Press(Keys.V);
+                Assert.Equal(2, players.Count);
+                GameHost.Press(Keys.LeftShift);
+                Assert.Equal(new[] { "Keyboard 1" }, players.ConvertAll(p => p.Name));
+                Assert.Equal(Color.Red, players[0].Color);
+                Assert.Equal(0, ((GraphicalUIElement)Gui("Root", "SelectBox")).Sprite.CurrentAnimation.CurrentFrame);
+                GameHost.Press(Keys.V);
+                Assert.Empty(players);
+                Assert.False(Gui("Root", "SelectBox").Visible);
+            });
+        }
+
+        [Fact]
+        public void G3_FullGameJoinsKeyboardsAndGamepadsAndLeaves()
+        {
+            GameHost.Run(() =>
+            {
+                try
+                {
+                    FullGame(true);
+                    List<Player> players = Join(true, Keys.B, Keys.Q);
+                    Pad(1, 1, Buttons.A); Pad(1, 1);
+                    Assert.Equal(new[] { "Keyboard 1", "Keyboard 2", "GamePad 1", "GamePad 2" }, players.ConvertAll(p => p.Name));
+                    Assert.Equal(3, ((GraphicalUIElement)Gui("Root", "SelectBox")).Sprite.CurrentAnimation.CurrentFrame);
+                    Assert.False(Gui("Root", "BuyText").Visible);
+                    Pad(0, 1, Buttons.B); Pad(0, 1);
+                    GameHost.Press(Keys.V);
+                    Assert.Equal(new[] { "Keyboard 2", "GamePad 2" }, players.ConvertAll(p => p.Name));
+                    Assert.Equal(new[] { Color.Red, Color.Green }, players.ConvertAll(p => p.Color));
+                }
+                finally { FullGame(false); }
+            });
+        }
+
+        [Fact]
+        public void G3_GamepadXInTrialTriesTheMarketplace()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false);
+                Guide.ShowSignIn(1, false);
+                Pad(0, 1, Buttons.X); Pad(0, 1);
+                Assert.Equal("You are not signed in to Xbox LIVE on this controller", Gui("Root", "BuyText").Text);
+                Pad(3, 1, Buttons.X); Pad(3, 1);
+                Assert.Equal("Gamepad not signed in", Gui("Root", "BuyText").Text);
+                Pad(3, 25);
+                Assert.Equal("Press [X] to buy this game", Gui("Root", "BuyText").Text);
+            });
+        }
+
+        [Fact]
+        public void G3_YGoesBackToHelpAndEnterNeedsAPlayer()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false);
+                Enter();
+                Assert.IsType<PlayerJoinState>(Current);
+                GameHost.Press(Keys.Y);
+                Assert.IsType<HelpState>(Current);
+                Enter();
+                GameHost.Press(Keys.B);
+                Enter();
+                Assert.IsType<InGameState>(Current);
+            });
+        }
+
+        [Theory]
+        [InlineData(1, 1)]
+        [InlineData(2, 3)]
+        [InlineData(3, 5)]
+        public void G4_MatchBuildsTheMapAndGivesEveryPlayerShipControl(int count, int cameras)
+        {
+            GameHost.Run(() =>
+            {
+                try
+                {
+                    FullGame(true);
+                    List<Player> players = Join(count > 2, count > 1 ? new[] { Keys.B, Keys.Q } : new[] { Keys.B });
+                    Map map = Start();
+                    Assert.IsType<InGameState>(Current);
+                    Assert.Same(map, Manager.Scene.LoadedScenes["SpaceMap"]);
+                    Assert.Equal(cameras, Manager.Camera.Cameras.Count);
+                    Assert.IsType<Planet>(map.Root.TraverseNode("Planet"));
+                    Assert.Equal("Galaxy", map.Root.TraverseNode("Galaxy").Name);
+                    Assert.Equal("Background 5x5", map.Root.TraverseNode("Background 5x5").Name);
+                    Assert.Equal(4, Find<EndUniverse>(map)[0].ChildCount);
+                    List<Asteroid> asteroids = Find<Asteroid>(map);
+                    Assert.Equal(20, asteroids.Count);
+                    foreach (Asteroid a in asteroids)
+                        foreach (Asteroid b in asteroids)
+                            Assert.True(a == b || (a.Position - b.Position).Length() >= 1);
+                    foreach (Player player in players)
+                    {
+                        Assert.IsType<InGameControlState>(player.StateMachine.CurrentState);
+                        Assert.Equal(player.Base.Position, player.Ship.Position);
+                        Assert.Same(player.Camera, Manager.Camera.Cameras[cameras == 1 ? 0 : players.IndexOf(player) + 1]);
+                        foreach (Player other in players)
+                            Assert.True(other == player || (other.Base.Position - player.Base.Position).Length() >= 2);
+                    }
+                    Assert.Equal(Manager.Camera.Cameras[0].Viewport.Width / (count > 1 ? 2 : 1), players[0].Camera.Viewport.Width);
+                    Wait(1);
+                    Assert.IsType<InGameState>(Current);
+                }
+                finally { FullGame(false); }
+            });
+        }
+
+        [Fact]
+        public void G13_EscapeQuits()
+        {
+            GameHost.Run(() =>
+            {
+                FieldInfo shouldExit = typeof(Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance);
+                try
+                {
+                    Boot();
+                    Assert.False((bool)shouldExit.GetValue(GameHost.Game));
+                    GameHost.Press(Keys.Escape);
+                    Assert.True((bool)shouldExit.GetValue(GameHost.Game));
+                }
+                finally { shouldExit.SetValue(GameHost.Game, false); typeof(Game).GetField("_suppressDraw", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GameHost.Game, false); }
+            });
+        }
+    }
+}
