@@ -102,6 +102,18 @@ namespace SelsaNia.Tests
         {
             typeof(Guide).GetProperty("TestFullGame", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, full);
         }
+
+        /// <summary>Takes every asteroid off the map and puts one of a size at a place near the ship.</summary>
+        private static Asteroid Only(Map map, int sizeId, Vector2 offset)
+        {
+            Wait(0.5f);
+            foreach (Asteroid old in Find<Asteroid>(map)) map.Root.RemoveChild(old);
+            Asteroid asteroid = Manager.Get<SpaceGame.Managers.Asteroid>("Asteroid").GetAsteroidCopy(sizeId);
+            asteroid.Position = map.Players[0].Ship.Position + offset;
+            map.Root.AddChild(asteroid);
+            GameHost.Frames(1);
+            return asteroid;
+        }
         #endregion
 
         [Fact]
@@ -265,6 +277,224 @@ namespace SelsaNia.Tests
                     Assert.IsType<InGameState>(Current);
                 }
                 finally { FullGame(false); }
+            });
+        }
+
+        [Fact]
+        public void G5_ThrustTurnAndBoostOncePerTenSeconds()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false, Keys.B);
+                Map map = Start();
+                Ship ship = map.Players[0].Ship;
+                Only(map, 0, new Vector2(0, 3));
+                Vector2 start = ship.Position;
+                GameHost.KeyDown(Keys.Up);
+                Wait(0.5f);
+                Assert.True(Field<float>(ship, "m_thrusterIntensity") > 0.5f);
+                GameHost.KeyUp(Keys.Up);
+                GameHost.Frames(1);
+                Assert.Equal(0, ship.ForwardScale);
+                Assert.True(ship.Position.Y < start.Y - 0.1f && Math.Abs(ship.Position.X - start.X) < 0.01f, ship.Position.ToString());
+                Assert.True(ship.PhysicsBody.LinearVelocity.Y < -0.4f);
+                GameHost.KeyDown(Keys.Left);
+                Wait(0.5f);
+                GameHost.KeyUp(Keys.Left);
+                Assert.True(ship.PhysicsBody.AngularVelocity < 0);
+                GameHost.KeyDown(Keys.Right);
+                Wait(1);
+                GameHost.KeyUp(Keys.Right);
+                Assert.True(ship.PhysicsBody.AngularVelocity > 0);
+                float[] speeds = new float[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    ship.PhysicsBody.LinearVelocity = Vector2.Zero;
+                    ship.PhysicsBody.AngularVelocity = 0;
+                    ship.Position = start;
+                    ship.Rotation = 0;
+                    GameHost.Press(Keys.V);
+                    Wait(0.5f);
+                    speeds[i] = ship.PhysicsBody.LinearVelocity.Length();
+                    Wait(1.1f);
+                    ship.PhysicsBody.LinearVelocity = Vector2.Zero;
+                    Wait(i == 0 ? 2 : 6);
+                }
+                Assert.True(speeds[0] > 1 && speeds[1] < 0.1f && speeds[2] > 1, string.Join(" ", speeds));
+            });
+        }
+
+        [Fact]
+        public void G6_LaserDamagesThenDestroysAndSplitsAnAsteroid()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false, Keys.B);
+                Map map = Start();
+                Asteroid asteroid = Only(map, 2, new Vector2(0, -1));
+                GameHost.Press(Keys.B);
+                Assert.Equal(150, asteroid.HitPoints);
+                GameHost.Press(Keys.B);
+                Assert.Equal(150, asteroid.HitPoints);
+                Wait(0.4f);
+                GameHost.Press(Keys.B);
+                Assert.Equal(50, asteroid.HitPoints);
+                Wait(0.4f);
+                GameHost.Press(Keys.B);
+                List<Asteroid> pieces = Find<Asteroid>(map);
+                Assert.Equal(2, pieces.Count);
+                Assert.DoesNotContain(asteroid, pieces);
+                Assert.All(pieces, piece => Assert.Equal(125, piece.HitPoints));
+            });
+        }
+
+        [Fact]
+        public void G6_LaserTakesShieldThenDestroysAnotherShip()
+        {
+            GameHost.Run(() =>
+            {
+                try
+                {
+                    FullGame(true);
+                    Join(false, Keys.B, Keys.Q);
+                    Map map = Start();
+                    Only(map, 0, new Vector2(5, 5));
+                    Ship target = map.Players[1].Ship;
+                    target.Position = map.Players[0].Ship.Position + new Vector2(0, -1);
+                    GameHost.Frames(1);
+                    GameHost.Press(Keys.B);
+                    Assert.Equal(90, target.ShieldHealth);
+                    target.ShieldHealth = 10;
+                    Wait(0.4f);
+                    GameHost.Press(Keys.B);
+                    Assert.True(target.Visible && target.ShieldHealth <= 0);
+                    Wait(0.4f);
+                    GameHost.Press(Keys.B);
+                    Assert.False(target.Visible);
+                    Assert.NotEqual(0, target.RespawnTimer);
+                }
+                finally { FullGame(false); }
+            });
+        }
+
+        [Fact]
+        public void G7_TractorBeamHoldsTheNearestAsteroidWithinReach()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false, Keys.B);
+                Map map = Start();
+                Ship ship = map.Players[0].Ship;
+                Asteroid asteroid = Only(map, 2, new Vector2(1.6f, 0));
+                GameHost.KeyDown(Keys.N);
+                Wait(0.2f);
+                Assert.Empty(asteroid.AttachedShips);
+                GameHost.KeyUp(Keys.N);
+                asteroid.Position = ship.Position + new Vector2(1.2f, 0);
+                GameHost.Frames(1);
+                GameHost.KeyDown(Keys.N);
+                Wait(1);
+                Assert.Equal(new[] { ship }, asteroid.AttachedShips);
+                Assert.True((asteroid.Position - ship.Position).Length() < 1.1f);
+                GameHost.KeyUp(Keys.N);
+                GameHost.Frames(1);
+                Assert.Empty(asteroid.AttachedShips);
+            });
+        }
+
+        [Fact]
+        public void G8_RadarShowsNearbyAsteroidsOncePerTenSeconds()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false, Keys.B);
+                Map map = Start();
+                Ship ship = map.Players[0].Ship;
+                Only(map, 2, new Vector2(2, 0));
+                Asteroid far = Manager.Get<SpaceGame.Managers.Asteroid>("Asteroid").GetAsteroidCopy(2);
+                far.Position = ship.Position + new Vector2(0, 8.5f);
+                map.Root.AddChild(far);
+                System.Collections.IList shown = Field<System.Collections.IList>(ship.Radar, "m_radarObjects");
+                Assert.Equal(1, shown.Count);
+                GameHost.Press(Keys.M);
+                Assert.Equal(2, shown.Count);
+                Wait(5);
+                Assert.Equal(1, shown.Count);
+                GameHost.Press(Keys.M);
+                Assert.Equal(1, shown.Count);
+                Wait(5);
+                GameHost.Press(Keys.M);
+                Assert.Equal(2, shown.Count);
+            });
+        }
+
+        [Fact]
+        public void G9_AsteroidBroughtToTheBaseIsCapturedAndScores()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false, Keys.B);
+                Map map = Start();
+                Player player = map.Players[0];
+                player.Ship.Position = player.Base.Position + new Vector2(0, 2);
+                Asteroid asteroid = Only(map, 1, new Vector2(0.6f, -2));
+                GameHost.Frames(1);
+                Assert.True(asteroid.Scale.X < 1);
+                Wait(5);
+                Assert.Empty(Find<Asteroid>(map));
+                Assert.Equal(20, player.Score);
+                Assert.Equal("0000020", player.GUI.Childs["Score"].Text);
+            });
+        }
+
+        [Fact]
+        public void G10_HitsTakeShieldThenExplodeTheShipWhichRespawnsAtItsBase()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false, Keys.B);
+                Map map = Start();
+                Player player = map.Players[0];
+                Ship ship = player.Ship;
+                Asteroid asteroid = Only(map, 1, new Vector2(-4, 0));
+                for (int i = 0; i < 3; i++)
+                {
+                    ship.Position = player.Base.Position + new Vector2(0, 2);
+                    ship.PhysicsBody.LinearVelocity = Vector2.Zero;
+                    asteroid.Position = ship.Position + new Vector2(-1.5f, 0);
+                    asteroid.PhysicsBody.LinearVelocity = new Vector2(5, 0);
+                    Wait(1);
+                    if (i == 0)
+                    {
+                        Assert.InRange(ship.ShieldHealth, 50, 95);
+                        Assert.Equal(ship.ShieldHealth / 100 * 0.4f, player.GUI.Childs["Shield"].Size.X, 3);
+                        ship.ShieldHealth = 5;
+                    }
+                    Assert.Equal(i < 2, ship.Visible);
+                }
+                Assert.False(ship.Visible);
+                Assert.False(player.StateMachine.Enabled);
+                Wait(11);
+                Assert.False(ship.Visible);
+                Wait(1.5f);
+                Assert.True(ship.Visible);
+                Assert.Equal(100, ship.ShieldHealth);
+                Assert.Equal(player.Base.Position, ship.Position);
+                Assert.True(player.StateMachine.Enabled);
+            });
+        }
+
+        [Fact]
+        public void G10_WallsPushBodiesBackIntoTheUniverse()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false, Keys.B);
+                Map map = Start();
+                Asteroid asteroid = Only(map, 1, new Vector2(9, 0) - map.Players[0].Ship.Position);
+                asteroid.PhysicsBody.LinearVelocity = new Vector2(1, 0);
+                Wait(5);
+                Assert.True(asteroid.Position.X < 8, asteroid.Position.ToString());
             });
         }
 
