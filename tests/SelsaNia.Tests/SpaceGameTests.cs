@@ -498,6 +498,106 @@ namespace SelsaNia.Tests
             });
         }
 
+        [Theory]
+        [InlineData(false, 65, "1 Minute Remaining", 8)]
+        [InlineData(true, 180, "2 Minutes Remaining", 63)]
+        public void G11_MatchEndsAfterItsTimeWithSpokenWarnings(bool full, float length, string warning, float warningAt)
+        {
+            GameHost.Run(() =>
+            {
+                try
+                {
+                    FullGame(full);
+                    Join(false, Keys.B);
+                    Start();
+                    Wait(warningAt, 1);
+                    Assert.True(Gui("Full", "TimeText").Visible);
+                    Assert.Equal(warning, Gui("Full", "TimeText").Text);
+                    Wait(length - warningAt - 2, 1);
+                    Assert.IsType<InGameState>(Current);
+                    Wait(3, 1);
+                    Assert.IsType<EndGameState>(Current);
+                }
+                finally { FullGame(false); }
+            });
+        }
+
+        [Fact]
+        public void G11_HoldingGamepadBackThreeSecondsEndsTheMatch()
+        {
+            GameHost.Run(() =>
+            {
+                Join(true);
+                Start();
+                Pad(0, 20, Buttons.Back);
+                Assert.True(Gui("Full", "ExitText").Visible);
+                Pad(0, 1);
+                Assert.False(Gui("Full", "ExitText").Visible);
+                Pad(0, 20, Buttons.Back);
+                Assert.IsType<InGameState>(Current);
+                Pad(0, 11, Buttons.Back);
+                Assert.IsType<EndGameState>(Current);
+            });
+        }
+
+        [Fact]
+        public void G11_NextMatchClockStartsWithTheMatch()
+        {
+            GameHost.Run(() =>
+            {
+                Join(true);
+                Start();
+                Pad(0, 31, Buttons.Back);
+                Enter();
+                Wait(66, 1);
+                Start();
+                Wait(2);
+                Assert.IsType<InGameState>(Current);
+            });
+        }
+
+        [Theory]
+        [InlineData(new[] { 10, 30, 20 }, "Keyboard 2,GamePad 1,Keyboard 1", 2)]
+        [InlineData(new[] { 20, 20, 5 }, "Keyboard 2,Keyboard 1,GamePad 1", 0)]
+        [InlineData(new[] { 15 }, "GamePad 1", 1)]
+        public void G12_ScoreboardOrdersPlayersAnnouncesTheWinnerAndGoesBackToJoin(int[] scores, string order, int winner)
+        {
+            GameHost.Run(() =>
+            {
+                try
+                {
+                    FullGame(true);
+                    List<Player> players = Join(true, scores.Length > 1 ? new[] { Keys.B, Keys.Q } : new Keys[0]);
+                    Map map = Start();
+                    for (int i = 0; i < scores.Length; i++) players[i].Score = scores[i];
+                    Pad(0, 31, Buttons.Back);
+                    Assert.IsType<EndGameState>(Current);
+                    Assert.Null(Manager.Scene.ActiveScene);
+                    Assert.False(Manager.Scene.LoadedScenes.ContainsKey("SpaceMap"));
+                    List<Cue> cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.Sound.Engine);
+                    Assert.Equal(winner, cues.Find(cue => cue.Name == "AnnouncerWinner").GetVariable("Winner"));
+                    string[] names = order.Split(',');
+                    for (int i = 0; i < names.Length; i++)
+                    {
+                        Player player = players.Find(p => p.Name == names[i]);
+                        Assert.Equal(names[i], Gui("Root", "NameField" + i).Text);
+                        Assert.Equal(player.Color, Gui("Root", "NameField" + i).Color);
+                        Assert.Equal(scores[players.IndexOf(player)].ToString("0000000"), Gui("Root", "ScoreField" + i).Text);
+                        Assert.Equal(0, player.Score);
+                    }
+                    Enter();
+                    Assert.IsType<PlayerJoinState>(Current);
+                    Assert.Equal(players[scores.Length - 1].Name, Gui("Root", "Player" + scores.Length).Text);
+                    map = Start();
+                    Wait(1);
+                    Assert.IsType<InGameState>(Current);
+                    Assert.Equal(players, map.Players);
+                    Assert.All(players, p => Assert.True(p.Ship.IsInActiveScene));
+                }
+                finally { FullGame(false); }
+            });
+        }
+
         [Fact]
         public void G13_EscapeQuits()
         {

@@ -98,12 +98,12 @@ namespace SpaceGame.States.GameStates
 		{
 			if (m_startTime == 0.0f)
 			{
-				m_startTime = Convert.ToSingle(Scene.GameTime.TotalGameTime.TotalSeconds);
+				m_startTime = Convert.ToSingle(caller.GameTime.TotalGameTime.TotalSeconds);
 			}
 
 			Map map = (Map)Scene.ActiveScene;
 
-			float time = Convert.ToSingle(Scene.GameTime.TotalGameTime.TotalSeconds);
+			float time = Convert.ToSingle(caller.GameTime.TotalGameTime.TotalSeconds);
 			float gameTime = m_timeLength - (time - m_startTime);
 
 			m_fullRootElement.Childs["TimeText"].Visible = false;
