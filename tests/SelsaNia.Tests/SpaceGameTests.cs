@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using SelsaNia.GUIs;
 using SelsaNia.Objects;
+using SelsaNia.Objects.Particles;
 using SelsaNia.States;
 using SpaceGame.Maps;
 using SpaceGame.Objects;
@@ -62,13 +63,16 @@ namespace SelsaNia.Tests
         /// <summary>Runs the game's state machine one 0.1 s step per frame with a gamepad holding the buttons.</summary>
         private static void Pad(int index, int frames, params Buttons[] buttons)
         {
-            for (int i = 0; i < frames; i++)
-            {
-                Manager.Input.StartUpdate();
-                Manager.Input.NewGamePadStates[index] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons);
-                GameHost.Game.StateMachine.Update(0.1f);
-                Manager.Input.EndUpdate();
-            }
+            for (int i = 0; i < frames; i++) Pad(index, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons));
+        }
+
+        /// <summary>Runs the game's state machine one 0.1 s step with a gamepad in a state.</summary>
+        private static void Pad(int index, GamePadState state)
+        {
+            Manager.Input.StartUpdate();
+            Manager.Input.NewGamePadStates[index] = state;
+            GameHost.Game.StateMachine.Update(0.1f);
+            Manager.Input.EndUpdate();
         }
 
         /// <summary>Boots, goes on to player join and lets keys (or gamepad 1 for Buttons.A) join.</summary>
@@ -108,11 +112,36 @@ namespace SelsaNia.Tests
         {
             Wait(0.5f);
             foreach (Asteroid old in Find<Asteroid>(map)) map.Root.RemoveChild(old);
+            return Add(map, sizeId, map.Players[0].Ship.Position + offset);
+        }
+
+        /// <summary>Puts an asteroid of a size on the map, as the map does.</summary>
+        private static Asteroid Add(Map map, int sizeId, Vector2 position)
+        {
             Asteroid asteroid = Manager.Get<SpaceGame.Managers.Asteroid>("Asteroid").GetAsteroidCopy(sizeId);
-            asteroid.Position = map.Players[0].Ship.Position + offset;
+            asteroid.Position = position;
             map.Root.AddChild(asteroid);
             GameHost.Frames(1);
             return asteroid;
+        }
+
+        /// <summary>
+        /// Runs an action and tells whether it made the game exit. MonoGame's Game.Exit only flags the run loop
+        /// (Game.Tick quits on it), which the tests never run: the flag is read, then cleared.
+        /// </summary>
+        private static bool Quits(Action action)
+        {
+            FieldInfo shouldExit = typeof(Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance);
+            try
+            {
+                action();
+                return (bool)shouldExit.GetValue(GameHost.Game);
+            }
+            finally
+            {
+                shouldExit.SetValue(GameHost.Game, false);
+                typeof(Game).GetField("_suppressDraw", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GameHost.Game, false);
+            }
         }
         #endregion
 
@@ -239,6 +268,16 @@ namespace SelsaNia.Tests
             });
         }
 
+        [Fact]
+        public void G3_GamepadBackOnPlayerJoinQuits()
+        {
+            GameHost.Run(() =>
+            {
+                Join(false);
+                Assert.True(Quits(() => Pad(0, 1, Buttons.Back)));
+            });
+        }
+
         [Theory]
         [InlineData(1, 1)]
         [InlineData(2, 3)]
@@ -280,31 +319,35 @@ namespace SelsaNia.Tests
             });
         }
 
-        [Fact]
-        public void G5_ThrustTurnAndBoostOncePerTenSeconds()
+        [Theory]
+        [InlineData(Keys.B, Keys.Up, Keys.Left, Keys.Right, Keys.V)]
+        [InlineData(Keys.Q, Keys.W, Keys.A, Keys.D, Keys.LeftShift)]
+        public void G5_ThrustTurnAndBoostOncePerTenSeconds(Keys join, Keys thrust, Keys left, Keys right, Keys boost)
         {
             GameHost.Run(() =>
             {
-                Join(false, Keys.B);
+                Join(false, join);
                 Map map = Start();
                 Ship ship = map.Players[0].Ship;
                 Only(map, 0, new Vector2(0, 3));
                 Vector2 start = ship.Position;
-                GameHost.KeyDown(Keys.Up);
+                GameHost.KeyDown(thrust);
                 Wait(0.5f);
                 Assert.True(Field<float>(ship, "m_thrusterIntensity") > 0.5f);
-                GameHost.KeyUp(Keys.Up);
+                Assert.True(Field<bool>(Field<ParticleSystem>(ship, "m_exhaustParticleSystem"), "m_started"));
+                GameHost.KeyUp(thrust);
                 GameHost.Frames(1);
                 Assert.Equal(0, ship.ForwardScale);
+                Assert.False(Field<bool>(Field<ParticleSystem>(ship, "m_exhaustParticleSystem"), "m_started"));
                 Assert.True(ship.Position.Y < start.Y - 0.1f && Math.Abs(ship.Position.X - start.X) < 0.01f, ship.Position.ToString());
                 Assert.True(ship.PhysicsBody.LinearVelocity.Y < -0.4f);
-                GameHost.KeyDown(Keys.Left);
+                GameHost.KeyDown(left);
                 Wait(0.5f);
-                GameHost.KeyUp(Keys.Left);
+                GameHost.KeyUp(left);
                 Assert.True(ship.PhysicsBody.AngularVelocity < 0);
-                GameHost.KeyDown(Keys.Right);
+                GameHost.KeyDown(right);
                 Wait(1);
-                GameHost.KeyUp(Keys.Right);
+                GameHost.KeyUp(right);
                 Assert.True(ship.PhysicsBody.AngularVelocity > 0);
                 float[] speeds = new float[3];
                 for (int i = 0; i < 3; i++)
@@ -313,7 +356,7 @@ namespace SelsaNia.Tests
                     ship.PhysicsBody.AngularVelocity = 0;
                     ship.Position = start;
                     ship.Rotation = 0;
-                    GameHost.Press(Keys.V);
+                    GameHost.Press(boost);
                     Wait(0.5f);
                     speeds[i] = ship.PhysicsBody.LinearVelocity.Length();
                     Wait(1.1f);
@@ -321,6 +364,29 @@ namespace SelsaNia.Tests
                     Wait(i == 0 ? 2 : 6);
                 }
                 Assert.True(speeds[0] > 1 && speeds[1] < 0.1f && speeds[2] > 1, string.Join(" ", speeds));
+            });
+        }
+
+        [Fact]
+        public void G5_GamepadFliesAtTriggerAndStickScale()
+        {
+            GameHost.Run(() =>
+            {
+                Join(true);
+                Map map = Start();
+                Ship ship = map.Players[0].Ship;
+                Only(map, 0, new Vector2(0, 3));
+                Vector2 start = ship.Position;
+                GameHost.Frames(1, 0.1f);
+                for (int i = 0; i < 10; i++) Pad(0, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0.75f, Buttons.RightTrigger));
+                Assert.Equal(0.75f, ship.ForwardScale);
+                Assert.True(ship.Position.Y < start.Y - 0.1f && Math.Abs(ship.Position.X - start.X) < 0.01f, ship.Position.ToString());
+                for (int i = 0; i < 5; i++) Pad(0, new GamePadState(new Vector2(-0.5f, 0), Vector2.Zero, 0, 0.75f, Buttons.RightTrigger));
+                Assert.Equal(0.5f, ship.TurnScale);
+                Assert.True(ship.PhysicsBody.AngularVelocity < 0);
+                Pad(0, 1);
+                Assert.Equal(0, ship.ForwardScale);
+                Assert.False(Field<bool>(Field<ParticleSystem>(ship, "m_exhaustParticleSystem"), "m_started"));
             });
         }
 
@@ -391,10 +457,11 @@ namespace SelsaNia.Tests
                 Assert.Empty(asteroid.AttachedShips);
                 GameHost.KeyUp(Keys.N);
                 asteroid.Position = ship.Position + new Vector2(1.2f, 0);
-                GameHost.Frames(1);
+                Asteroid farther = Add(map, 2, ship.Position + new Vector2(0, 1.4f));
                 GameHost.KeyDown(Keys.N);
                 Wait(1);
                 Assert.Equal(new[] { ship }, asteroid.AttachedShips);
+                Assert.Empty(farther.AttachedShips);
                 Assert.True((asteroid.Position - ship.Position).Length() < 1.1f);
                 GameHost.KeyUp(Keys.N);
                 GameHost.Frames(1);
@@ -403,28 +470,38 @@ namespace SelsaNia.Tests
         }
 
         [Fact]
-        public void G8_RadarShowsNearbyAsteroidsOncePerTenSeconds()
+        public void G8_RadarShowsNearbyAsteroidsAndShipsOncePerTenSeconds()
         {
             GameHost.Run(() =>
             {
-                Join(false, Keys.B);
-                Map map = Start();
-                Ship ship = map.Players[0].Ship;
-                Only(map, 2, new Vector2(2, 0));
-                Asteroid far = Manager.Get<SpaceGame.Managers.Asteroid>("Asteroid").GetAsteroidCopy(2);
-                far.Position = ship.Position + new Vector2(0, 8.5f);
-                map.Root.AddChild(far);
-                System.Collections.IList shown = Field<System.Collections.IList>(ship.Radar, "m_radarObjects");
-                Assert.Equal(1, shown.Count);
-                GameHost.Press(Keys.M);
-                Assert.Equal(2, shown.Count);
-                Wait(5);
-                Assert.Equal(1, shown.Count);
-                GameHost.Press(Keys.M);
-                Assert.Equal(1, shown.Count);
-                Wait(5);
-                GameHost.Press(Keys.M);
-                Assert.Equal(2, shown.Count);
+                try
+                {
+                    FullGame(true);
+                    Join(false, Keys.B, Keys.Q);
+                    Map map = Start();
+                    Ship ship = map.Players[0].Ship;
+                    Only(map, 2, new Vector2(2, 0));
+                    Add(map, 2, ship.Position + new Vector2(0, 8.5f));
+                    map.Players[1].Ship.Position = ship.Position + new Vector2(0, -2);
+                    System.Collections.IList shown = Field<System.Collections.IList>(ship.Radar, "m_radarObjects");
+                    Assert.Equal(1, shown.Count);
+                    GameHost.Press(Keys.M);
+                    Assert.Equal(3, shown.Count);
+                    List<Color> colors = new List<Color>();
+                    foreach (object shownObject in shown) colors.Add((Color)shownObject.GetType().GetField("Color").GetValue(shownObject));
+                    Assert.Contains(Color.Green, colors);
+                    Assert.Contains(Color.Gray, colors);
+                    Wait(3);
+                    Assert.Equal(2, shown.Count);
+                    Wait(2);
+                    Assert.Equal(1, shown.Count);
+                    GameHost.Press(Keys.M);
+                    Assert.Equal(1, shown.Count);
+                    Wait(5);
+                    GameHost.Press(Keys.M);
+                    Assert.Equal(3, shown.Count);
+                }
+                finally { FullGame(false); }
             });
         }
 
@@ -443,6 +520,7 @@ namespace SelsaNia.Tests
                 Wait(5);
                 Assert.Empty(Find<Asteroid>(map));
                 Assert.Equal(20, player.Score);
+                Assert.True(Field<bool>(Field<ParticleSystem>(player.Base, "m_captureParticleSystem"), "m_started"));
                 Assert.Equal("0000020", player.GUI.Childs["Score"].Text);
             });
         }
@@ -603,15 +681,9 @@ namespace SelsaNia.Tests
         {
             GameHost.Run(() =>
             {
-                FieldInfo shouldExit = typeof(Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance);
-                try
-                {
-                    Boot();
-                    Assert.False((bool)shouldExit.GetValue(GameHost.Game));
-                    GameHost.Press(Keys.Escape);
-                    Assert.True((bool)shouldExit.GetValue(GameHost.Game));
-                }
-                finally { shouldExit.SetValue(GameHost.Game, false); typeof(Game).GetField("_suppressDraw", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GameHost.Game, false); }
+                Boot();
+                Assert.False(Quits(() => GameHost.Frames(2)));
+                Assert.True(Quits(() => GameHost.Press(Keys.Escape)));
             });
         }
     }
