@@ -42,15 +42,35 @@ namespace SelsaNia.Tests
         /// <summary>Fresh managers, the game's loading state, credits skipped with Enter: ends on the splash screen.</summary>
         private static void Boot()
         {
+            Load();
+            ToSplash(true);
+        }
+
+        /// <summary>Fresh managers and no players, then the game's loading state until the credits.</summary>
+        private static void Load()
+        {
             Guide.SimulateTrialMode = false;
             Manager.Initialize(GameHost.Game);
             PlayerJoinState.Instance(new List<Player>());
             GameHost.Game.StateMachine.ChangeState(LoadGameState.Instance());
+            GameHost.Frames(2);
+        }
+
+        /// <summary>Runs the credits until the splash screen, skipping them with Enter or not.</summary>
+        private static void ToSplash(bool skip)
+        {
             for (int i = 0; i < 50 && !(Current is SplashScreenState); i++)
             {
                 Wait(0.6f);
-                if (Current is CreditsSplash) GameHost.Press(Keys.Enter);
+                if (skip && Current is CreditsSplash) GameHost.Press(Keys.Enter);
             }
+        }
+
+        /// <summary>The cue of that name that the game's audio engine plays.</summary>
+        private static Cue Playing(string name)
+        {
+            List<Cue> cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.Sound.Engine);
+            return cues.Find(cue => cue.Name == name);
         }
 
         /// <summary>Presses Enter once the screen's half second has passed.</summary>
@@ -150,7 +170,10 @@ namespace SelsaNia.Tests
         {
             GameHost.Run(() =>
             {
-                Boot();
+                Load();
+                Assert.IsType<CreditsSplash>(Current);
+                Assert.True(Playing("Music").IsPlaying);
+                ToSplash(false);
                 Assert.IsType<SplashScreenState>(Current);
                 Assert.Equal("Press START to continue", Gui("Root", "StartText").Text);
                 Assert.Equal(360, Manager.Sprite.Sprites["Ship"].Animations["Rotation"].NumberOfFrames);
@@ -240,14 +263,21 @@ namespace SelsaNia.Tests
         {
             GameHost.Run(() =>
             {
-                Join(false);
-                Guide.ShowSignIn(1, false);
-                Pad(0, 1, Buttons.X); Pad(0, 1);
-                Assert.Equal("You are not signed in to Xbox LIVE on this controller", Gui("Root", "BuyText").Text);
-                Pad(3, 1, Buttons.X); Pad(3, 1);
-                Assert.Equal("Gamepad not signed in", Gui("Root", "BuyText").Text);
-                Pad(3, 25);
-                Assert.Equal("Press [X] to buy this game", Gui("Root", "BuyText").Text);
+                List<SignedInGamer> gamers = Field<List<SignedInGamer>>(Gamer.SignedInGamers, "m_gamers");
+                List<SignedInGamer> signedIn = new List<SignedInGamer>(gamers);
+                try
+                {
+                    gamers.Clear();
+                    Guide.ShowSignIn(1, false);
+                    Join(false);
+                    Pad(0, 1, Buttons.X); Pad(0, 1);
+                    Assert.Equal("You are not signed in to Xbox LIVE on this controller", Gui("Root", "BuyText").Text);
+                    Pad(3, 1, Buttons.X); Pad(3, 1);
+                    Assert.Equal("Gamepad not signed in", Gui("Root", "BuyText").Text);
+                    Pad(3, 25);
+                    Assert.Equal("Press [X] to buy this game", Gui("Root", "BuyText").Text);
+                }
+                finally { gamers.Clear(); gamers.AddRange(signedIn); }
             });
         }
 
@@ -545,6 +575,7 @@ namespace SelsaNia.Tests
                     if (i == 0)
                     {
                         Assert.InRange(ship.ShieldHealth, 50, 95);
+                        Assert.Equal(500 - (100 - ship.ShieldHealth), asteroid.HitPoints, 1);
                         Assert.Equal(ship.ShieldHealth / 100 * 0.4f, player.GUI.Childs["Shield"].Size.X, 3);
                         ship.ShieldHealth = 5;
                     }
@@ -652,8 +683,7 @@ namespace SelsaNia.Tests
                     Assert.IsType<EndGameState>(Current);
                     Assert.Null(Manager.Scene.ActiveScene);
                     Assert.False(Manager.Scene.LoadedScenes.ContainsKey("SpaceMap"));
-                    List<Cue> cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.Sound.Engine);
-                    Assert.Equal(winner, cues.Find(cue => cue.Name == "AnnouncerWinner").GetVariable("Winner"));
+                    Assert.Equal(winner, Playing("AnnouncerWinner").GetVariable("Winner"));
                     string[] names = order.Split(',');
                     for (int i = 0; i < names.Length; i++)
                     {
