@@ -33,10 +33,17 @@ namespace SelsaNia.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
-        /// <summary>Runs frames of 0.1 s for the given time.</summary>
+        /// <summary>
+        /// Runs frames of 0.1 s (or another step) for the given time, each after the framework's own update as
+        /// Game.Tick runs it (it recycles finished sound instances; without it sounds stop playing).
+        /// </summary>
         private static void Wait(float seconds, float step = 0.1f)
         {
-            GameHost.Frames((int)Math.Round(seconds / step), step);
+            for (int i = 0; i < (int)Math.Round(seconds / step); i++)
+            {
+                FrameworkDispatcher.Update();
+                GameHost.Frames(1, step);
+            }
         }
 
         /// <summary>Fresh managers, the game's loading state, credits skipped with Enter: ends on the splash screen.</summary>
@@ -46,9 +53,10 @@ namespace SelsaNia.Tests
             ToSplash(true);
         }
 
-        /// <summary>Fresh managers and no players, then the game's loading state until the credits.</summary>
+        /// <summary>Last game's sounds stopped (OpenAL has few voices), fresh managers and no players, then the game's loading state until the credits.</summary>
         private static void Load()
         {
+            if (Manager.Sound.Engine != null) Cues().ForEach(cue => cue.Stop(AudioStopOptions.Immediate));
             Guide.SimulateTrialMode = false;
             Manager.Initialize(GameHost.Game);
             PlayerJoinState.Instance(new List<Player>());
@@ -66,11 +74,16 @@ namespace SelsaNia.Tests
             }
         }
 
+        /// <summary>The cues the game's audio engine plays.</summary>
+        private static List<Cue> Cues()
+        {
+            return new List<Cue>((List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.Sound.Engine));
+        }
+
         /// <summary>The cue of that name that the game's audio engine plays.</summary>
         private static Cue Playing(string name)
         {
-            List<Cue> cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.Sound.Engine);
-            return cues.Find(cue => cue.Name == name);
+            return Cues().Find(cue => cue.Name == name);
         }
 
         /// <summary>Presses Enter once the screen's half second has passed.</summary>
