@@ -140,12 +140,18 @@ namespace SelsaNia.Tests
             typeof(Guide).GetProperty("TestFullGame", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, full);
         }
 
-        /// <summary>Takes every asteroid off the map and puts one of a size at a place near the ship.</summary>
+        /// <summary>Takes every asteroid off the map and puts one of a size at a place near the first ship.</summary>
         private static Asteroid Only(Map map, int sizeId, Vector2 offset)
+        {
+            Clear(map);
+            return Add(map, sizeId, map.Players[0].Ship.Position + offset);
+        }
+
+        /// <summary>Runs the match half a second, then takes every asteroid off the map.</summary>
+        private static void Clear(Map map)
         {
             Wait(0.5f);
             foreach (Asteroid old in Find<Asteroid>(map)) map.Root.RemoveChild(old);
-            return Add(map, sizeId, map.Players[0].Ship.Position + offset);
         }
 
         /// <summary>Puts an asteroid of a size on the map, as the map does.</summary>
@@ -372,7 +378,7 @@ namespace SelsaNia.Tests
                 Join(false, join);
                 Map map = Start();
                 Ship ship = map.Players[0].Ship;
-                Only(map, 0, new Vector2(0, 3));
+                Clear(map);
                 Vector2 start = ship.Position;
                 GameHost.KeyDown(thrust);
                 Wait(0.5f);
@@ -418,7 +424,7 @@ namespace SelsaNia.Tests
                 Join(true);
                 Map map = Start();
                 Ship ship = map.Players[0].Ship;
-                Only(map, 0, new Vector2(0, 3));
+                Clear(map);
                 Vector2 start = ship.Position;
                 GameHost.Frames(1, 0.1f);
                 for (int i = 0; i < 10; i++) Pad(0, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0.75f, Buttons.RightTrigger));
@@ -426,7 +432,7 @@ namespace SelsaNia.Tests
                 Assert.True(ship.Position.Y < start.Y - 0.1f && Math.Abs(ship.Position.X - start.X) < 0.01f, ship.Position.ToString());
                 for (int i = 0; i < 5; i++) Pad(0, new GamePadState(new Vector2(-0.5f, 0), Vector2.Zero, 0, 0.75f, Buttons.RightTrigger));
                 Assert.Equal(0.5f, ship.TurnScale);
-                Assert.True(ship.PhysicsBody.AngularVelocity < 0);
+                Assert.True(ship.PhysicsBody.AngularVelocity < 0, ship.PhysicsBody.AngularVelocity.ToString());
                 Pad(0, 1);
                 Assert.Equal(0, ship.ForwardScale);
                 Assert.False(Field<bool>(Field<ParticleSystem>(ship, "m_exhaustParticleSystem"), "m_started"));
@@ -467,7 +473,7 @@ namespace SelsaNia.Tests
                     FullGame(true);
                     Join(false, Keys.B, Keys.Q);
                     Map map = Start();
-                    Only(map, 0, new Vector2(5, 5));
+                    Clear(map);
                     Ship target = map.Players[1].Ship;
                     target.Position = map.Players[0].Ship.Position + new Vector2(0, -1);
                     GameHost.Frames(1);
@@ -523,9 +529,10 @@ namespace SelsaNia.Tests
                     Join(false, Keys.B, Keys.Q);
                     Map map = Start();
                     Ship ship = map.Players[0].Ship;
-                    Only(map, 2, new Vector2(2, 0));
-                    Add(map, 2, ship.Position + new Vector2(0, 8.5f));
+                    Clear(map);
                     map.Players[1].Ship.Position = ship.Position + new Vector2(0, -2);
+                    Add(map, 2, ship.Position + new Vector2(2, 0));
+                    Add(map, 2, ship.Position + new Vector2(0, 8.5f));
                     System.Collections.IList shown = Field<System.Collections.IList>(ship.Radar, "m_radarObjects");
                     Assert.Equal(1, shown.Count);
                     GameHost.Press(Keys.M);
