@@ -638,7 +638,7 @@ namespace SelsaNia.Tests
                 {
                     FullGame(full);
                     Join(false, Keys.B);
-                    Start();
+                    Clear(Start()); // whole-second frames would make collisions and respawn forces overshoot
                     Wait(warningAt, 1);
                     Assert.True(Gui("Full", "TimeText").Visible);
                     Assert.Equal(warning, Gui("Full", "TimeText").Text);
