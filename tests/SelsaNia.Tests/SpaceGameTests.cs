@@ -24,10 +24,13 @@ namespace SelsaNia.Tests
     public class SpaceGameTests
     {
         #region Helpers
+        /// <summary>The game's current state.</summary>
         private static State<SpaceGame.SpaceGame> Current { get { return GameHost.Game.StateMachine.CurrentState; } }
 
+        /// <summary>A GUI element the current screen shows.</summary>
         private static UIElement Gui(string root, string child) { return Manager.GUI.Elements[root].Childs[child]; }
 
+        /// <summary>A private field of an object, for what the game keeps to itself (sound intensity, radar marks...).</summary>
         private static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
@@ -53,7 +56,7 @@ namespace SelsaNia.Tests
             ToSplash(true);
         }
 
-        /// <summary>Last game's sounds stopped (OpenAL has few voices), fresh managers and no players, then the game's loading state until the credits.</summary>
+        /// <summary>The last game's cues stopped (its looping sounds would play on), fresh managers and no players, then the game's loading state until the credits.</summary>
         private static void Load()
         {
             if (Manager.Sound.Engine != null) Cues().ForEach(cue => cue.Stop(AudioStopOptions.Immediate));
@@ -128,6 +131,7 @@ namespace SelsaNia.Tests
             return (Map)Manager.Scene.ActiveScene;
         }
 
+        /// <summary>The map's objects of a kind.</summary>
         private static List<T> Find<T>(Map map) where T : TransformObject
         {
             List<TransformObject> all = new List<TransformObject>();
@@ -135,6 +139,7 @@ namespace SelsaNia.Tests
             return all.FindAll(o => o is T).ConvertAll(o => (T)o);
         }
 
+        /// <summary>Sets the stand-in's test-only full-game answer (tests reset it in finally).</summary>
         private static void FullGame(bool full)
         {
             typeof(Guide).GetProperty("TestFullGame", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, full);
@@ -202,7 +207,7 @@ namespace SelsaNia.Tests
                     Assert.NotEmpty(Manager.Particle.GetParticleSystemCopy(system).ParticleEmitters);
                 foreach (string cue in new[] { "MenuStart", "MenuJoin", "MenuLeave", "AnnouncerWinner", "ShipEngine", "ShipFireWeapon", "TractorBeam", "Boost", "Explosion", "RespawnCharge" })
                     Assert.Equal(cue, Manager.Sound.GetCue("Main", cue).Name);
-                var templates = Field<Dictionary<int, List<Asteroid>>>(Manager.Get<SpaceGame.Managers.Asteroid>("Asteroid"), "m_asteroids");
+                Dictionary<int, List<Asteroid>> templates = Field<Dictionary<int, List<Asteroid>>>(Manager.Get<SpaceGame.Managers.Asteroid>("Asteroid"), "m_asteroids");
                 Assert.Equal(new[] { 3, 3, 3, 3 }, new[] { templates[0].Count, templates[1].Count, templates[2].Count, templates[3].Count });
                 Assert.Equal(new[] { 1000f, 500f, 250f, 125f }, new[] { templates[0][2].HitPoints, templates[1][1].HitPoints, templates[2][0].HitPoints, templates[3][2].HitPoints });
             });
@@ -229,6 +234,30 @@ namespace SelsaNia.Tests
                     Assert.IsType<PlayerJoinState>(Current);
                 }
                 finally { FullGame(false); Guide.SimulateTrialMode = false; }
+            });
+        }
+
+        [Fact]
+        public void G2_GamepadStartGoesThroughEveryScreen()
+        {
+            GameHost.Run(() =>
+            {
+                Boot();
+                Type[] screens = { typeof(TrialState), typeof(HelpState), typeof(PlayerJoinState), typeof(PlayerJoinState) };
+                foreach (Type screen in screens)
+                {
+                    Pad(0, 6);
+                    Pad(0, 1, Buttons.Start);
+                    Assert.IsType(screen, Current);
+                }
+                Pad(0, 1, Buttons.A);
+                Pad(0, 1, Buttons.Start);
+                GameHost.Frames(2);
+                Assert.IsType<InGameState>(Current);
+                Pad(0, 31, Buttons.Back);
+                Pad(0, 6);
+                Pad(0, 1, Buttons.Start);
+                Assert.IsType<PlayerJoinState>(Current);
             });
         }
 
