@@ -529,7 +529,9 @@ namespace SelsaNia.Tests
                 Join(false, Keys.B);
                 Map map = Start();
                 Ship ship = map.Players[0].Ship;
-                Asteroid asteroid = Only(map, 2, new Vector2(1.6f, 0));
+                Clear(map);
+                ship.Position = map.Players[0].Base.Position + new Vector2(0, 2);
+                Asteroid asteroid = Add(map, 2, ship.Position + new Vector2(1.6f, 0));
                 GameHost.KeyDown(Keys.N);
                 Wait(0.2f);
                 Assert.Empty(asteroid.AttachedShips);
@@ -559,9 +561,10 @@ namespace SelsaNia.Tests
                     Map map = Start();
                     Ship ship = map.Players[0].Ship;
                     Clear(map);
-                    map.Players[1].Ship.Position = ship.Position + new Vector2(0, -2);
-                    Add(map, 2, ship.Position + new Vector2(2, 0));
-                    Add(map, 2, ship.Position + new Vector2(0, 8.5f));
+                    ship.Position = map.Players[0].Base.Position = new Vector2(-5, -5);
+                    map.Players[1].Ship.Position = map.Players[1].Base.Position = new Vector2(-5, -3);
+                    Add(map, 2, new Vector2(-3, -5));
+                    Add(map, 2, new Vector2(1, 1));
                     System.Collections.IList shown = Field<System.Collections.IList>(ship.Radar, "m_radarObjects");
                     Assert.Equal(1, shown.Count);
                     GameHost.Press(Keys.M);
@@ -592,8 +595,9 @@ namespace SelsaNia.Tests
                 Join(false, Keys.B);
                 Map map = Start();
                 Player player = map.Players[0];
+                Clear(map);
                 player.Ship.Position = player.Base.Position + new Vector2(0, 2);
-                Asteroid asteroid = Only(map, 1, new Vector2(0.6f, -2));
+                Asteroid asteroid = Add(map, 1, player.Base.Position + new Vector2(0.6f, 0));
                 GameHost.Frames(1);
                 Assert.True(asteroid.Scale.X < 1);
                 Wait(5);
