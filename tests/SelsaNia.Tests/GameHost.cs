@@ -21,13 +21,14 @@ namespace SelsaNia.Tests
         private TimeSpan m_totalTime = TimeSpan.Zero;
 
         /// <summary>
-        /// Runs one frame (update and draw) that lasts the given seconds.
+        /// Runs one frame (update and draw) that lasts the given seconds, as Game.Tick does.
         /// </summary>
         public void Frame(float seconds)
         {
             TimeSpan elapsed = TimeSpan.FromSeconds(seconds);
             m_totalTime += elapsed;
             GameTime gameTime = new GameTime(m_totalTime, elapsed);
+            FrameworkDispatcher.Update();
             Update(gameTime);
             Draw(gameTime);
         }

@@ -37,16 +37,11 @@ namespace SelsaNia.Tests
         }
 
         /// <summary>
-        /// Runs frames of 0.1 s (or another step) for the given time, each after the framework's own update as
-        /// Game.Tick runs it (it recycles finished sound instances; without it sounds stop playing).
+        /// Runs frames of 0.1 s (or another step) for the given time.
         /// </summary>
         private static void Wait(float seconds, float step = 0.1f)
         {
-            for (int i = 0; i < (int)Math.Round(seconds / step); i++)
-            {
-                FrameworkDispatcher.Update();
-                GameHost.Frames(1, step);
-            }
+            GameHost.Frames((int)Math.Round(seconds / step), step);
         }
 
         /// <summary>Fresh managers, the game's loading state, credits skipped with Enter: ends on the splash screen.</summary>
