@@ -293,6 +293,14 @@ public class EngineCoreTests
         loaded.Waypoints[3].Neighbours.Clear();
         Assert.Null(loaded.GetAStarPath(loaded.Waypoints[1], loaded.Waypoints[3]));
         File.Delete(path);
+
+        // A copy is drawn as its original is
+        rock.Color = Color.Lime;
+        rock.SpriteOrigin = SpriteOriginType.TopLeft;
+        rock.FlipHorizontal = true;
+        rock.CameraDistance = 2;
+        SpriteObject copy = new SpriteObject(rock);
+        Assert.Equal(new object[] { Color.Lime, SpriteOriginType.TopLeft, true, 2f }, new object[] { copy.Color, copy.SpriteOrigin, copy.FlipHorizontal, copy.CameraDistance });
     });
 
     [Fact]

@@ -379,6 +379,11 @@ namespace SelsaNia.Tests
                 Pump(guest, lobby);
                 Assert.Equal(new[] { guestGamer.Id + " " + guestPlayer.Color }, data);
 
+                // Two requests in one frame are both read
+                for (int i = 0; i < 2; i++) guestGamer.SendData(guest.GetPacketWriter((byte)PacketType.NetLobbyChangeColor), SendDataOptions.ReliableInOrder, guest.NetworkSession.Host);
+                Step();
+                Assert.False(session.LocalGamers[0].IsDataAvailable);
+
                 // Both ready: Load synchronises the guest's clock, waits for its "done" and tells it when to start
                 guestGamer.IsReady = true;
                 Press(Buttons.X, Buttons.A);
@@ -394,11 +399,65 @@ namespace SelsaNia.Tests
                 AssertOn("InGame");
                 Assert.True(waited >= 5 && started && guest.IsTimerStarted);
 
+                // Packets sent in one frame are all read in the next
+                for (int i = 0; i < 3; i++) guestGamer.SendData(guest.GetPacketWriter((byte)PacketType.FileTransferFinished), SendDataOptions.ReliableInOrder, guest.NetworkSession.Host);
+                Step();
+                Assert.False(session.LocalGamers[0].IsDataAvailable);
+
                 // The guest leaves during the game: InGame drops its player
                 guest.Disconnect();
                 Step();
                 AssertOn("InGame");
                 Assert.Same(hostPlayer, ((InGame)sm_screens["InGame"]).Players.Single());
+                Manager.Session.Disconnect();
+            });
+        }
+
+        [Fact]
+        public void L16_GameLobbyHandsOutEveryColourFromTheFirstThenTheLastAgain()
+        {
+            GameHost.Run(() =>
+            {
+                Boot();
+                Manager.Session.MaxPlayers = 13;
+                Press(Buttons.X, Buttons.DPadDown, Buttons.A, Buttons.A);
+                AssertOn("GameLobby");
+                for (int i = 0; i < 11; i++) Join("Player1", "ColourGuest" + i);
+                Step();
+                AssertOn("GameLobby");
+                Assert.Equal(new[] { Color.Yellow, Color.Green, Color.Honeydew, Color.Red, Color.Blue, Color.Pink, Color.White, Color.Beige, Color.BurlyWood, Color.CornflowerBlue, Color.PeachPuff, Color.PeachPuff },
+                    Manager.Session.NetworkSession.AllGamers.Select(gamer => ((Player)gamer.Tag).Color));
+                Manager.Session.Disconnect();
+            });
+        }
+
+        [Fact]
+        public void L16_LoadWaitsForTheGuestsStillThereWhenOneThatWasDoneLeaves()
+        {
+            GameHost.Run(() =>
+            {
+                Boot();
+                Press(Buttons.X, Buttons.DPadDown, Buttons.A, Buttons.A);
+                List<Session> guests = new List<Session> { Join("Player1", "LoadGuest0"), Join("Player1", "LoadGuest1"), Join("Player1", "LoadGuest2") };
+                guests.ForEach(guest => guest.NetworkSession.LocalGamers[0].IsReady = true);
+                Press(Buttons.X, Buttons.A);
+                AssertOn("Load");
+                Action<Session> done = guest => guest.NetworkSession.LocalGamers[0].SendData(guest.GetPacketWriter((byte)PacketType.NetLoadDoneLoading), SendDataOptions.ReliableInOrder, guest.NetworkSession.Host);
+                Load load = (Load)sm_screens["Load"];
+                int waited = 0;
+                StepWhileOn("Load", () =>
+                {
+                    if (load.State < 200) return;
+                    switch (++waited)
+                    {
+                        case 5: done(guests[0]); done(guests[1]); break;
+                        case 6: Assert.False(Manager.Session.NetworkSession.LocalGamers[0].IsDataAvailable); break;
+                        case 8: guests[0].Disconnect(); break;
+                        case 12: Assert.Equal(200, load.State); done(guests[2]); break;
+                    }
+                });
+                AssertOn("InGame");
+                Assert.True(waited > 12);
                 Manager.Session.Disconnect();
             });
         }

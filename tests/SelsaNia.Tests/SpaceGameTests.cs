@@ -205,6 +205,11 @@ namespace SelsaNia.Tests
                 Dictionary<int, List<Asteroid>> templates = Field<Dictionary<int, List<Asteroid>>>(Manager.Get<SpaceGame.Managers.Asteroid>("Asteroid"), "m_asteroids");
                 Assert.Equal(new[] { 3, 3, 3, 3 }, new[] { templates[0].Count, templates[1].Count, templates[2].Count, templates[3].Count });
                 Assert.Equal(new[] { 1000f, 500f, 250f, 125f }, new[] { templates[0][2].HitPoints, templates[1][1].HitPoints, templates[2][0].HitPoints, templates[3][2].HitPoints });
+
+                // Credits that faded out before show again from the start
+                Load();
+                Wait(1);
+                Assert.IsType<CreditsSplash>(Current);
             });
         }
 
@@ -289,6 +294,7 @@ namespace SelsaNia.Tests
                     FullGame(true);
                     List<Player> players = Join(true, Keys.B, Keys.Q);
                     Pad(1, 1, Buttons.A); Pad(1, 1);
+                    Pad(2, 1, Buttons.A); Pad(2, 1);
                     Assert.Equal(new[] { "Keyboard 1", "Keyboard 2", "GamePad 1", "GamePad 2" }, players.ConvertAll(p => p.Name));
                     Assert.Equal(3, ((GraphicalUIElement)Gui("Root", "SelectBox")).Sprite.CurrentAnimation.CurrentFrame);
                     Assert.False(Gui("Root", "BuyText").Visible);
@@ -541,6 +547,18 @@ namespace SelsaNia.Tests
                 GameHost.KeyUp(Keys.N);
                 GameHost.Frames(1);
                 Assert.Empty(asteroid.AttachedShips);
+
+                // A smallest asteroid destroyed while held lets the beam go
+                foreach (Asteroid old in Find<Asteroid>(map)) map.Root.RemoveChild(old);
+                Asteroid smallest = Add(map, 3, ship.Position + new Vector2(1.2f, 0));
+                GameHost.KeyDown(Keys.N);
+                Wait(0.2f);
+                Assert.Equal(new[] { ship }, smallest.AttachedShips);
+                smallest.TakeDamage(1000);
+                GameHost.Frames(1);
+                Assert.Empty(smallest.AttachedShips);
+                Assert.Null(Field<object>(ship, "m_tractorBeamSpring"));
+                GameHost.KeyUp(Keys.N);
             });
         }
 

@@ -112,6 +112,11 @@ namespace SelsaNia.Objects
             m_sprite.ChangeAnimation("BASE", true);
             m_width = toCopy.m_width;
             m_height = toCopy.m_height;
+            m_spriteOriginType = toCopy.m_spriteOriginType;
+            m_flipVertical = toCopy.m_flipVertical;
+            m_flipHorizontal = toCopy.m_flipHorizontal;
+            m_color = toCopy.m_color;
+            m_cameraDistance = toCopy.m_cameraDistance;
             m_connectFrameNumberWithRotation = toCopy.m_connectFrameNumberWithRotation;
             m_rotationAnimations = new List<string>(toCopy.m_rotationAnimations);
         }

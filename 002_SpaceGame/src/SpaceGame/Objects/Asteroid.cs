@@ -70,12 +70,12 @@ namespace SpaceGame.Objects
 
                 (Scene as PhysicsScene).ApplyExplosion(GlobalPosition, 2.0f, 50.0f - m_sizeId * 12.0f);
 
+                foreach(Ship ship in m_attachedShips)
+                    ship.DeactivateTractorBeam(false);
+                m_attachedShips.Clear();
+
                 if (m_sizeId < 3)
                 {
-                    foreach(Ship ship in m_attachedShips)
-                        ship.DeactivateTractorBeam(false);
-                    m_attachedShips.Clear();
-
                     Asteroid asteroidCopy;
 
                     asteroidCopy = Manager.Get<Managers.Asteroid>("Asteroid").GetAsteroidCopy(m_sizeId+1);

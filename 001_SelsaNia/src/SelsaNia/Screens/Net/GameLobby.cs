@@ -246,7 +246,7 @@ namespace SelsaNia.Screens.Net
                 {
                     LocalNetworkGamer localGamer = (LocalNetworkGamer)p.Gamer;
 
-                    if (localGamer.IsDataAvailable)
+                    while (localGamer.IsDataAvailable)
                     {
                         hasUpdated = true;
 
@@ -373,7 +373,7 @@ namespace SelsaNia.Screens.Net
         protected Color GetAvailableColor()
         {
             bool hasColor = false;
-            int id = 0;
+            int id = -1;
 
             do
             {
@@ -387,7 +387,7 @@ namespace SelsaNia.Screens.Net
                     }
                 }
             }
-            while (hasColor);
+            while (hasColor && id < m_colors.Count - 1);
 
             return m_colors[id];
         }

@@ -26,6 +26,10 @@ namespace SelsaNia.Screens.Net
         private bool m_textChanged = false;
         private List<Player> m_players;
         private int m_playersDoneLoading = 0;
+        /// <summary>
+        /// The remote machines whose gamers are counted as done loading.
+        /// </summary>
+        private List<NetworkMachine> m_machinesDoneLoading = new List<NetworkMachine>();
         private bool m_sentDoneLoading = false;
         private float m_startGameAt = 0.0f;
 
@@ -79,6 +83,7 @@ namespace SelsaNia.Screens.Net
             m_textChanged = false;
             m_waitTimer = 0.0f;
             m_playersDoneLoading = 0;
+            m_machinesDoneLoading.Clear();
             m_sentDoneLoading = false;
             m_startGameAt = 0.0f;
         }
@@ -119,7 +124,7 @@ namespace SelsaNia.Screens.Net
                 if (player.IsLocal && !stop)
                 {
                     LocalNetworkGamer localGamer = (LocalNetworkGamer)player.Gamer;
-                    if (localGamer.IsDataAvailable)
+                    while (localGamer.IsDataAvailable)
                     {
                         stop = true;
                         PacketReader pReader = Manager.Session.GetPacketReader();
@@ -259,6 +264,7 @@ namespace SelsaNia.Screens.Net
             {
                 case Objects.Network.PacketType.NetLoadDoneLoading:
                     m_playersDoneLoading += sender.Machine.Gamers.Count;
+                    m_machinesDoneLoading.Add(sender.Machine);
                     break;
                 case Objects.Network.PacketType.NetLoadStartGame:
                     m_startGameAt = reader.ReadSingle();
@@ -296,6 +302,10 @@ namespace SelsaNia.Screens.Net
         /// <param name="e">Event arguments</param>
         private void GamerLeft(object sender, GamerLeftEventArgs e)
         {
+            // A gamer counted as done loading is no longer waited for
+            if (m_machinesDoneLoading.Contains(e.Gamer.Machine))
+                m_playersDoneLoading--;
+
             ((Player)e.Gamer.Tag).Clear();
             m_players.Remove((Player)e.Gamer.Tag);
             e.Gamer.Tag = null;

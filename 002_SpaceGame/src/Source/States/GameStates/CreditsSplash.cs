@@ -35,6 +35,9 @@ namespace SpaceGame.States.GameStates
         public override void Enter(SpaceGame caller)
         {
             m_enterTimer = 0;
+            m_textAlpha = 0;
+            m_alphaUp = true;
+            m_started = false;
 
             Sound.GetSoundBank("Main").PlayCue("Music");
 

@@ -131,7 +131,7 @@ namespace SpaceGame.States.GameStates
 
 			if (Input.IsKeyboardButtonPressed(Keys.B) == true)
 			{
-				if (IsGamePadUsed(-1) == false)
+				if (IsGamePadUsed(-1) == false && m_addedPlayers.Count < 4)
 				{
 					m_addedPlayers.Add(new Player(-1, m_colors[m_addedPlayers.Count], "Keyboard 1"));
 					Sound.GetCue("Main", "MenuJoin").Play();
@@ -166,7 +166,7 @@ namespace SpaceGame.States.GameStates
 			{
 				if (IsGamePadUsed(-2) == false)
 				{
-					if (m_addedPlayers.Count < 1 || Guide.IsTrialMode == false)
+					if (m_addedPlayers.Count < 1 || (Guide.IsTrialMode == false && m_addedPlayers.Count < 4))
 					{
 						m_addedPlayers.Add(new Player(-2, m_colors[m_addedPlayers.Count], "Keyboard 2"));
 						Sound.GetCue("Main", "MenuJoin").Play();
@@ -254,7 +254,7 @@ namespace SpaceGame.States.GameStates
 				{
 					if (IsGamePadUsed(i) == false)
 					{
-						if (m_addedPlayers.Count >= 1 && Guide.IsTrialMode == true)
+						if ((m_addedPlayers.Count >= 1 && Guide.IsTrialMode == true) || m_addedPlayers.Count >= 4)
 						{
 							continue;
 						}

@@ -56,7 +56,7 @@ namespace SelsaNia.Screens.Net
                 if (p.IsLocal && !first)
                 {
                     LocalNetworkGamer localGamer = (LocalNetworkGamer)p.Gamer;
-                    if (localGamer.IsDataAvailable)
+                    while (localGamer.IsDataAvailable)
                     {
                         first = true;
 
