@@ -549,7 +549,7 @@ namespace SelsaNia.Tests
                 Assert.Empty(asteroid.AttachedShips);
 
                 // A smallest asteroid destroyed while held lets the beam go
-                foreach (Asteroid old in Find<Asteroid>(map)) map.Root.RemoveChild(old);
+                Clear(map);
                 Asteroid smallest = Add(map, 3, ship.Position + new Vector2(1.2f, 0));
                 GameHost.KeyDown(Keys.N);
                 Wait(0.2f);
