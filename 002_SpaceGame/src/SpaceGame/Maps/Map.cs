@@ -7,7 +7,6 @@ using SpaceGame.Players;
 using SpaceGame.Objects;
 using SelsaNia.GUIs;
 using SelsaNia;
-using static SelsaNia.Manager;
 using Microsoft.Xna.Framework.Graphics;
 using SelsaNia.Graphics;
 using SelsaNia.Objects;

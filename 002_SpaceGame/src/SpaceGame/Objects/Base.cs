@@ -4,7 +4,6 @@ using SelsaNia.Objects.Sound;
 using Microsoft.Xna.Framework.Audio;
 using SpaceGame.Players;
 using SelsaNia;
-using static SelsaNia.Manager;
 using SelsaNia.Objects;
 using SelsaNia.Objects.Particles;
 

@@ -5,7 +5,6 @@ using FarseerGames.FarseerPhysics.Dynamics;
 using SelsaNia.Objects;
 using SelsaNia.Scenes;
 using SelsaNia;
-using static SelsaNia.Manager;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FarseerGames.FarseerPhysics.Collisions;

@@ -1,6 +1,5 @@
 using SelsaNia.Objects;
 using SelsaNia;
-using static SelsaNia.Manager;
 using Microsoft.Xna.Framework;
 using FarseerGames.FarseerPhysics.Collisions;
 

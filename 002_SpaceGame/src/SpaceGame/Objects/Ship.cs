@@ -11,7 +11,6 @@ using SelsaNia.Objects.Particles;
 using SelsaNia.Objects.Sound;
 using SelsaNia.Scenes;
 using SelsaNia;
-using static SelsaNia.Manager;
 using SelsaNia.States;
 using FarseerGames.FarseerPhysics.Collisions;
 using FarseerGames.FarseerPhysics.Factories;
