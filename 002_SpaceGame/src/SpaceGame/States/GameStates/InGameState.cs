@@ -38,7 +38,7 @@ namespace SpaceGame.States.GameStates
 				sm_instance = new InGameState();
 			}
 			sm_instance.m_players = players;
-			for (int i = 0; i < 9; i++)
+			for (int i = 0; i < sm_instance.m_soundPlayed.Length; i++)
 			{
 				sm_instance.m_soundPlayed[i] = false;
 			}

@@ -81,30 +81,29 @@ namespace SpaceGame.States.GameStates
 			buyTextElement.Visible = Guide.IsTrialMode;
 			m_rootElement.Childs.Add("BuyText", buyTextElement);
 
-			TextUIElement temp = null;
-			temp = new TextUIElement(Graphic.Font, "Test");
-			temp.OriginType = SpriteOriginType.Left;
-			temp.Size = new Vector2(1.5f);
-			temp.Position = new Vector2(0.12f, 0.21f);
-			m_rootElement.Childs.Add("Player1", temp);
+			TextUIElement playerNameElement = new TextUIElement(Graphic.Font, "Test");
+			playerNameElement.OriginType = SpriteOriginType.Left;
+			playerNameElement.Size = new Vector2(1.5f);
+			playerNameElement.Position = new Vector2(0.12f, 0.21f);
+			m_rootElement.Childs.Add("Player1", playerNameElement);
 
-			temp = new TextUIElement(Graphic.Font, "Test");
-			temp.OriginType = SpriteOriginType.Left;
-			temp.Size = new Vector2(1.5f);
-			temp.Position = new Vector2(0.12f, 0.40f);
-			m_rootElement.Childs.Add("Player2", temp);
+			playerNameElement = new TextUIElement(Graphic.Font, "Test");
+			playerNameElement.OriginType = SpriteOriginType.Left;
+			playerNameElement.Size = new Vector2(1.5f);
+			playerNameElement.Position = new Vector2(0.12f, 0.40f);
+			m_rootElement.Childs.Add("Player2", playerNameElement);
 
-			temp = new TextUIElement(Graphic.Font, "Test");
-			temp.OriginType = SpriteOriginType.Left;
-			temp.Size = new Vector2(1.5f);
-			temp.Position = new Vector2(0.12f, 0.59f);
-			m_rootElement.Childs.Add("Player3", temp);
+			playerNameElement = new TextUIElement(Graphic.Font, "Test");
+			playerNameElement.OriginType = SpriteOriginType.Left;
+			playerNameElement.Size = new Vector2(1.5f);
+			playerNameElement.Position = new Vector2(0.12f, 0.59f);
+			m_rootElement.Childs.Add("Player3", playerNameElement);
 
-			temp = new TextUIElement(Graphic.Font, "Test");
-			temp.OriginType = SpriteOriginType.Left;
-			temp.Size = new Vector2(1.5f);
-			temp.Position = new Vector2(0.12f, 0.8f);
-			m_rootElement.Childs.Add("Player4", temp);
+			playerNameElement = new TextUIElement(Graphic.Font, "Test");
+			playerNameElement.OriginType = SpriteOriginType.Left;
+			playerNameElement.Size = new Vector2(1.5f);
+			playerNameElement.Position = new Vector2(0.12f, 0.8f);
+			m_rootElement.Childs.Add("Player4", playerNameElement);
 
 			UpdateList();
 		}
