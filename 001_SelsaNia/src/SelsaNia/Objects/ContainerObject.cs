@@ -189,19 +189,19 @@ namespace SelsaNia.Objects
         public ContainerObject(XmlNode node)
         {
             // Parse all of the container objects attributes within the node
-            foreach (XmlAttribute node2 in node.Attributes)
-                switch (node2.Name)
+            foreach (XmlAttribute attribute in node.Attributes)
+                switch (attribute.Name)
                 {
                     case "Name":
-                        m_name = node2.Value;
+                        m_name = attribute.Value;
                         break;
                 }
            // Create any of the children specified in the xml node
-            foreach (XmlNode node2 in node.ChildNodes)
-                switch (node2.Name)
+            foreach (XmlNode child in node.ChildNodes)
+                switch (child.Name)
                 {
                     case "Children":
-                        CreateChildren(node2);
+                        CreateChildren(child);
                         break;
                 }
         }
@@ -212,22 +212,22 @@ namespace SelsaNia.Objects
         /// <param name="node"></param>
         private void CreateChildren(XmlNode node)
         {
-            foreach (XmlNode node2 in node.ChildNodes)
-                switch (node2.Name)
+            foreach (XmlNode child in node.ChildNodes)
+                switch (child.Name)
                 {
                     case "ContainerObject":
-                        AddChild(new ContainerObject(node2));
+                        AddChild(new ContainerObject(child));
                         break;
                     case "Decoration":
                     case "SpriteObject":
-                        AddChild(new SpriteObject(node2));
+                        AddChild(new SpriteObject(child));
                         break;
                     case "MapObject":
                     case "TransformObject":
-                        AddChild(new TransformObject(node2));
+                        AddChild(new TransformObject(child));
                         break;
                     case "TileMap":
-                        AddChild(new TileMap(node2));
+                        AddChild(new TileMap(child));
                         break;
                     default:
                         break;
@@ -299,7 +299,7 @@ namespace SelsaNia.Objects
         /// </summary>
         public void RemoveAllChildren()
         {
-            List<ContainerObject> circleKiller = new List<ContainerObject>();
+            List<ContainerObject> childrenToRemove = new List<ContainerObject>();
 
             foreach (ContainerObject gameObject in m_children)
             {
@@ -311,7 +311,7 @@ namespace SelsaNia.Objects
                     {
                         gameObject.m_parent = null;
                         gameObject.SetScene(null);
-                        circleKiller.Add(gameObject);
+                        childrenToRemove.Add(gameObject);
                     }
                     else
                     {
@@ -322,7 +322,7 @@ namespace SelsaNia.Objects
 
             if (!m_isInUpdate)
             {
-                foreach (ContainerObject gameObject in circleKiller)
+                foreach (ContainerObject gameObject in childrenToRemove)
                     m_children.Remove(gameObject);
             }
         }

@@ -145,9 +145,7 @@ namespace SelsaNia.Objects
                         break;
                     case "OriginType":
 
-                        int temp = int.Parse(attribute.Value.Trim());
-                        SpriteOriginType spriteOriginType = (SpriteOriginType)temp;
-                        m_spriteOriginType = spriteOriginType;
+                        m_spriteOriginType = (SpriteOriginType)int.Parse(attribute.Value.Trim());
                         break;
                     case "FlipVertical":
                         m_flipVertical = bool.Parse(attribute.Value.Trim());
@@ -199,7 +197,7 @@ namespace SelsaNia.Objects
                         m_sprite.ChangeAnimation(m_rotationAnimations[currentRotationAnimation], false);
                     }
 
-                    m_sprite.CurrentAnimation.CurrentFrame = Convert.ToInt32(Math.Floor(Convert.ToDouble(rotationPartition * m_sprite.CurrentAnimation.NumberOfFrames)));
+                    m_sprite.CurrentAnimation.CurrentFrame = Convert.ToInt32(Math.Floor(rotationPartition * m_sprite.CurrentAnimation.NumberOfFrames));
                     m_frameExtraRotation = MathHelper.TwoPi * animationSingleRotation * (rotationPartition - (Convert.ToSingle(m_sprite.CurrentAnimation.CurrentFrame) / m_sprite.CurrentAnimation.NumberOfFrames));
                 }
 
@@ -227,7 +225,7 @@ namespace SelsaNia.Objects
 
                 if (!m_connectFrameNumberWithRotation)
                 {
-                    angle = Convert.ToSingle(Math.Acos(Convert.ToDouble(rotation.W))) * 2;
+                    angle = Convert.ToSingle(Math.Acos(rotation.W)) * 2;
                     if (rotation.Z < 0) angle *= -1;
                 }
                 else

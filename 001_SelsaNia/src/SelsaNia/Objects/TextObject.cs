@@ -60,13 +60,10 @@ namespace SelsaNia.Objects
         public override void Draw()
         {
             Vector3 scale, translation;
-            Vector2 scale2, translation2;
             Quaternion rotation;
             GlobalMatrix.Decompose(out scale, out rotation, out translation);
-            translation2 = new Vector2(translation.X, translation.Y); 
-            scale2 = new Vector2(scale.X, scale.Y);
 
-            Manager.Graphic.DrawText(m_text, translation2, scale2, new Color(m_color, Alpha), true);
+            Manager.Graphic.DrawText(m_text, new Vector2(translation.X, translation.Y), new Vector2(scale.X, scale.Y), new Color(m_color, Alpha), true);
         }
 
         #endregion

@@ -163,7 +163,7 @@ namespace SelsaNia.Objects
                 Quaternion rotation;
                 m_global.Decompose(out scale, out rotation, out translation);
 
-                float angle = Convert.ToSingle(Math.Acos(Convert.ToDouble(rotation.W))) * 2;
+                float angle = Convert.ToSingle(Math.Acos(rotation.W)) * 2;
 
                 if (rotation.Z < 0)
                 {
@@ -500,11 +500,11 @@ namespace SelsaNia.Objects
         {
             if (relative)
             {
-                Rotation = Convert.ToSingle(6.2831854820251465 - Math.Atan2((target.X - GlobalPosition.X), (Convert.ToDouble(target.Y - GlobalPosition.Y))));
+                Rotation = Convert.ToSingle(MathHelper.TwoPi - Math.Atan2(target.X - GlobalPosition.X, target.Y - GlobalPosition.Y));
             }
             else
             {
-                Rotation = Convert.ToSingle(6.2831854820251465 - Math.Atan2((Convert.ToDouble(target.X)), (Convert.ToDouble(target.Y))));
+                Rotation = Convert.ToSingle(MathHelper.TwoPi - Math.Atan2(target.X, target.Y));
             }
         }
 

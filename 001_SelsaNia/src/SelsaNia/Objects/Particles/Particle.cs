@@ -25,7 +25,7 @@ namespace SelsaNia.Objects.Particles
         private Vector2 m_endScaleChange = Vector2.Zero;
 
         private float m_startVelocity;
-        private float m_endVeclocity;
+        private float m_endVelocity;
         private float m_lifeTime;
         private float m_lifeTimer;
 
@@ -59,7 +59,7 @@ namespace SelsaNia.Objects.Particles
             m_lifeTimer = 0;
             m_lifeTime = emitter.GetLifeTime();
             m_startVelocity = emitter.GetStartVelocity();
-            m_endVeclocity = emitter.GetEndVelocity();
+            m_endVelocity = emitter.GetEndVelocity();
 
             float angle = emitter.GetAngle();
             if (emitter.InheritRotation) angle += system.GlobalRotation;
@@ -97,7 +97,7 @@ namespace SelsaNia.Objects.Particles
 
             Rotation = system.GlobalRotation;
             if (emitter.IgnoreEndVelocity) m_velocityChange = Vector2.Zero;
-            else m_velocityChange = (m_velocity - velocity * m_endVeclocity) / m_lifeTime;
+            else m_velocityChange = (m_velocity - velocity * m_endVelocity) / m_lifeTime;
 
             m_endScale = emitter.GetEndScale();
             m_endScaleChange = (m_endScale - Scale) / m_lifeTime;
