@@ -62,9 +62,9 @@ namespace SelsaNia.Managers
                 {
                     if (m_collisionObjects[i] is TileMap)
                     {
-                        TileMap temp = (TileMap)m_collisionObjects[i];
+                        TileMap tileMap = (TileMap)m_collisionObjects[i];
 
-                        foreach (Objects.Tile tile in temp.Tiles)
+                        foreach (Objects.Tile tile in tileMap.Tiles)
                         {
                             if (tile.Blocked)
                             {
@@ -75,10 +75,10 @@ namespace SelsaNia.Managers
                                         if ((position - tile.CalculatedPosition).LengthSquared() <
                                             maximumCheckDistanceSquared)
                                         {
-                                            float aMinX = tile.CalculatedPosition.X - temp.TileSize.X / 2f;
-                                            float aMaxX = tile.CalculatedPosition.X + temp.TileSize.X / 2f;
-                                            float aMinY = tile.CalculatedPosition.Y - temp.TileSize.Y / 2f;
-                                            float aMaxY = tile.CalculatedPosition.Y + temp.TileSize.Y / 2f;
+                                            float aMinX = tile.CalculatedPosition.X - tileMap.TileSize.X / 2f;
+                                            float aMaxX = tile.CalculatedPosition.X + tileMap.TileSize.X / 2f;
+                                            float aMinY = tile.CalculatedPosition.Y - tileMap.TileSize.Y / 2f;
+                                            float aMaxY = tile.CalculatedPosition.Y + tileMap.TileSize.Y / 2f;
 
                                             float bMinX = position.X + collisionObject.HitBox.Offset.X -
                                                           collisionObject.HitBox.Size.X / 2f;
@@ -97,17 +97,17 @@ namespace SelsaNia.Managers
                                                 return new HitTestResult(
                                                     tile.CalculatedPosition,
                                                     tile,
-                                                    new HitBox(Vector2.Zero, temp.TileSize));
+                                                    new HitBox(Vector2.Zero, tileMap.TileSize));
                                             }
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    float aMinX = tile.CalculatedPosition.X - temp.TileSize.X / 2f;
-                                    float aMaxX = tile.CalculatedPosition.X + temp.TileSize.X / 2f;
-                                    float aMinY = tile.CalculatedPosition.Y - temp.TileSize.Y / 2f;
-                                    float aMaxY = tile.CalculatedPosition.Y + temp.TileSize.Y / 2f;
+                                    float aMinX = tile.CalculatedPosition.X - tileMap.TileSize.X / 2f;
+                                    float aMaxX = tile.CalculatedPosition.X + tileMap.TileSize.X / 2f;
+                                    float aMinY = tile.CalculatedPosition.Y - tileMap.TileSize.Y / 2f;
+                                    float aMaxY = tile.CalculatedPosition.Y + tileMap.TileSize.Y / 2f;
 
                                     float bMinX = position.X + collisionObject.HitBox.Offset.X -
                                                   collisionObject.HitBox.Size.X / 2f;
@@ -126,7 +126,7 @@ namespace SelsaNia.Managers
                                         return new HitTestResult(
                                             tile.CalculatedPosition,
                                             tile,
-                                            new HitBox(Vector2.Zero, temp.TileSize));
+                                            new HitBox(Vector2.Zero, tileMap.TileSize));
                                     }
                                 }
                             }
@@ -232,18 +232,18 @@ namespace SelsaNia.Managers
             {
                 if (m_collisionObjects[i] is TileMap)
                 {
-                    TileMap temp = (TileMap)m_collisionObjects[i];
+                    TileMap tileMap = (TileMap)m_collisionObjects[i];
 
-                    foreach (Objects.Tile tile in temp.Tiles)
+                    foreach (Objects.Tile tile in tileMap.Tiles)
                     {
                         if (tile.Blocked)
                         {
                             if ((tile.CalculatedPosition - position).LengthSquared() <
-                                (distance * distance) + temp.TileSize.LengthSquared())
+                                (distance * distance) + tileMap.TileSize.LengthSquared())
                             {
                                 result.Add(new CollisionResult(
                                     tile,
-                                    new HitBox(Vector2.Zero, temp.TileSize),
+                                    new HitBox(Vector2.Zero, tileMap.TileSize),
                                     tile.CalculatedPosition));
                             }
                         }
@@ -280,7 +280,7 @@ namespace SelsaNia.Managers
             Vector2 bottomLeftHitBox = Vector2.Zero;
             Vector2 bottomRightHitBox = Vector2.Zero;
 
-            Vector2 result4 = Vector2.Zero;
+            Vector2 intersection = Vector2.Zero;
 
             for (int i = 0; i < m_collisionObjects.Count; i++)
             {
@@ -316,13 +316,13 @@ namespace SelsaNia.Managers
                                             ref end,
                                             ref topLeftHitBox,
                                             ref topRightHitBox,
-                                            out result4))
+                                            out intersection))
                                         {
                                             result.Add(
                                                 new CollisionResult(
                                                     tile,
                                                     new HitBox(Vector2.Zero, tileMap.TileSize),
-                                                    result4));
+                                                    intersection));
 
                                             if (onlyOnePerObject)
                                             {
@@ -335,13 +335,13 @@ namespace SelsaNia.Managers
                                             ref end,
                                             ref bottomLeftHitBox,
                                             ref bottomRightHitBox,
-                                            out result4))
+                                            out intersection))
                                         {
                                             result.Add(
                                                 new CollisionResult(
                                                     tile,
                                                     new HitBox(Vector2.Zero, tileMap.TileSize),
-                                                    result4));
+                                                    intersection));
 
                                             if (onlyOnePerObject)
                                             {
@@ -354,13 +354,13 @@ namespace SelsaNia.Managers
                                             ref end,
                                             ref topLeftHitBox,
                                             ref bottomLeftHitBox,
-                                            out result4))
+                                            out intersection))
                                         {
                                             result.Add(
                                                 new CollisionResult(
                                                     tile,
                                                     new HitBox(Vector2.Zero, tileMap.TileSize),
-                                                    result4));
+                                                    intersection));
 
                                             if (onlyOnePerObject)
                                             {
@@ -373,13 +373,13 @@ namespace SelsaNia.Managers
                                             ref end,
                                             ref topRightHitBox,
                                             ref bottomRightHitBox,
-                                            out result4))
+                                            out intersection))
                                         {
                                             result.Add(
                                                 new CollisionResult(
                                                     tile,
                                                     new HitBox(Vector2.Zero, tileMap.TileSize),
-                                                    result4));
+                                                    intersection));
                                         }
                                     }
                                 }
@@ -403,13 +403,13 @@ namespace SelsaNia.Managers
                                     ref end,
                                     ref topLeftHitBox,
                                     ref topRightHitBox,
-                                    out result4))
+                                    out intersection))
                                 {
                                     result.Add(
                                         new CollisionResult(
                                             tile,
                                             new HitBox(Vector2.Zero, tileMap.TileSize),
-                                            result4));
+                                            intersection));
 
                                     if (onlyOnePerObject)
                                     {
@@ -422,13 +422,13 @@ namespace SelsaNia.Managers
                                     ref end,
                                     ref bottomLeftHitBox,
                                     ref bottomRightHitBox,
-                                    out result4))
+                                    out intersection))
                                 {
                                     result.Add(
                                         new CollisionResult(
                                             tile,
                                             new HitBox(Vector2.Zero, tileMap.TileSize),
-                                            result4));
+                                            intersection));
 
                                     if (onlyOnePerObject)
                                     {
@@ -441,13 +441,13 @@ namespace SelsaNia.Managers
                                     ref end,
                                     ref topLeftHitBox,
                                     ref bottomLeftHitBox,
-                                    out result4))
+                                    out intersection))
                                 {
                                     result.Add(
                                         new CollisionResult(
                                             tile,
                                             new HitBox(Vector2.Zero, tileMap.TileSize),
-                                            result4));
+                                            intersection));
 
                                     if (onlyOnePerObject)
                                     {
@@ -460,13 +460,13 @@ namespace SelsaNia.Managers
                                     ref end,
                                     ref topRightHitBox,
                                     ref bottomRightHitBox,
-                                    out result4))
+                                    out intersection))
                                 {
                                     result.Add(
                                         new CollisionResult(
                                             tile,
                                             new HitBox(Vector2.Zero, tileMap.TileSize),
-                                            result4));
+                                            intersection));
                                 }
                             }
                         }
@@ -518,13 +518,13 @@ namespace SelsaNia.Managers
                                     ref end,
                                     ref topLeftHitBox,
                                     ref topRightHitBox,
-                                    out result4))
+                                    out intersection))
                                 {
                                     result.Add(
                                         new CollisionResult(
                                             m_collisionObjects[i],
                                             m_collisionObjects[i].HitBox,
-                                            result4));
+                                            intersection));
 
                                     if (onlyOnePerObject)
                                     {
@@ -537,13 +537,13 @@ namespace SelsaNia.Managers
                                     ref end,
                                     ref bottomLeftHitBox,
                                     ref bottomRightHitBox,
-                                    out result4))
+                                    out intersection))
                                 {
                                     result.Add(
                                         new CollisionResult(
                                             m_collisionObjects[i],
                                             m_collisionObjects[i].HitBox,
-                                            result4));
+                                            intersection));
 
                                     if (onlyOnePerObject)
                                     {
@@ -556,13 +556,13 @@ namespace SelsaNia.Managers
                                     ref end,
                                     ref topLeftHitBox,
                                     ref bottomLeftHitBox,
-                                    out result4))
+                                    out intersection))
                                 {
                                     result.Add(
                                         new CollisionResult(
                                             m_collisionObjects[i],
                                             m_collisionObjects[i].HitBox,
-                                            result4));
+                                            intersection));
 
                                     if (onlyOnePerObject)
                                     {
@@ -575,13 +575,13 @@ namespace SelsaNia.Managers
                                     ref end,
                                     ref topRightHitBox,
                                     ref bottomRightHitBox,
-                                    out result4))
+                                    out intersection))
                                 {
                                     result.Add(
                                         new CollisionResult(
                                             m_collisionObjects[i],
                                             m_collisionObjects[i].HitBox,
-                                            result4));
+                                            intersection));
                                 }
                             }
                         }
@@ -625,13 +625,13 @@ namespace SelsaNia.Managers
                             ref end,
                             ref topLeftHitBox,
                             ref topRightHitBox,
-                            out result4))
+                            out intersection))
                         {
                             result.Add(
                                 new CollisionResult(
                                     m_collisionObjects[i],
                                     m_collisionObjects[i].HitBox,
-                                    result4));
+                                    intersection));
 
                             if (onlyOnePerObject)
                             {
@@ -644,13 +644,13 @@ namespace SelsaNia.Managers
                             ref end,
                             ref bottomLeftHitBox,
                             ref bottomRightHitBox,
-                            out result4))
+                            out intersection))
                         {
                             result.Add(
                                 new CollisionResult(
                                     m_collisionObjects[i],
                                     m_collisionObjects[i].HitBox,
-                                    result4));
+                                    intersection));
 
                             if (onlyOnePerObject)
                             {
@@ -663,13 +663,13 @@ namespace SelsaNia.Managers
                             ref end,
                             ref topLeftHitBox,
                             ref bottomLeftHitBox,
-                            out result4))
+                            out intersection))
                         {
                             result.Add(
                                 new CollisionResult(
                                     m_collisionObjects[i],
                                     m_collisionObjects[i].HitBox,
-                                    result4));
+                                    intersection));
 
                             if (onlyOnePerObject)
                             {
@@ -682,13 +682,13 @@ namespace SelsaNia.Managers
                             ref end,
                             ref topRightHitBox,
                             ref bottomRightHitBox,
-                            out result4))
+                            out intersection))
                         {
                             result.Add(
                                 new CollisionResult(
                                     m_collisionObjects[i],
                                     m_collisionObjects[i].HitBox,
-                                    result4));
+                                    intersection));
                         }
                     }
                 }
@@ -728,34 +728,34 @@ namespace SelsaNia.Managers
                 return false;
             }
 
-            float dx02 = line1Start.Y - line2Start.Y;
-            float dy02 = line1Start.X - line2Start.X;
+            float dy02 = line1Start.Y - line2Start.Y;
+            float dx02 = line1Start.X - line2Start.X;
             float denominatorinv = 1.0f / denominator;
-            float numberator0 = dx23 * dx02 - dy23 * dy02;
+            float numerator0 = dx23 * dy02 - dy23 * dx02;
 
-            numberator0 *= denominatorinv;
+            numerator0 *= denominatorinv;
 
-            if (numberator0 < 0.0 || numberator0 > 1.0)
+            if (numerator0 < 0.0 || numerator0 > 1.0)
             {
                 return false;
             }
 
-            float numberator1 = dx01 * dx02 - dy01 * dy02;
+            float numerator1 = dx01 * dy02 - dy01 * dx02;
 
-            numberator1 *= denominatorinv;
+            numerator1 *= denominatorinv;
 
-            if (numberator1 < 0.0 || numberator1 > 1.0)
+            if (numerator1 < 0.0 || numerator1 > 1.0)
             {
                 return false;
             }
 
-            if (numberator0 == 0 || numberator1 == 0)
+            if (numerator0 == 0 || numerator1 == 0)
             {
                 return false;
             }
 
-            intersectionPoint.X = line1Start.X + numberator0 * dx01;
-            intersectionPoint.Y = line1Start.Y + numberator0 * dy01;
+            intersectionPoint.X = line1Start.X + numerator0 * dx01;
+            intersectionPoint.Y = line1Start.Y + numerator0 * dy01;
 
             return true;
         }

@@ -91,18 +91,18 @@ namespace SelsaNia.Managers
 
         public void ClearActiveScene()
         {
-            Scenes.Scene tempSc = m_activeScene;
+            Scenes.Scene previousScene = m_activeScene;
             m_activeScene = null;
-            if(tempSc!=null)
-                tempSc.Root.UpdateChildInfoFromParent( );
+            if(previousScene!=null)
+                previousScene.Root.UpdateChildInfoFromParent( );
         }
 
         public void SetActiveScene( string name )
         {
-            Scenes.Scene tempSc = m_activeScene;
+            Scenes.Scene previousScene = m_activeScene;
             m_activeScene = m_loadedScenes[ name ];
-            if(tempSc!=null && tempSc !=m_activeScene)
-                tempSc.Root.UpdateChildInfoFromParent( );
+            if(previousScene!=null && previousScene !=m_activeScene)
+                previousScene.Root.UpdateChildInfoFromParent( );
             if ( m_activeScene != null )
                 m_activeScene.Root.UpdateChildInfoFromParent( );
         }

@@ -85,9 +85,9 @@ namespace SelsaNia.Managers
         {
             get
             {
-                bool join = m_hasJoinError;
+                bool hasJoinError = m_hasJoinError;
                 m_hasJoinError = false;
-                return join;
+                return hasJoinError;
             }
         }
 

@@ -22,13 +22,13 @@ namespace SelsaNia.Managers
             {
                 if (xmlNode.Name == "Tiles")
                 {
-                    foreach (XmlNode xmlNode2 in xmlNode)
+                    foreach (XmlNode themeNode in xmlNode)
                     {
-                        if (xmlNode2.Name == "Theme")
+                        if (themeNode.Name == "Theme")
                         {
                             string themeName = "";
 
-                            foreach (XmlAttribute att in xmlNode2.Attributes)
+                            foreach (XmlAttribute att in themeNode.Attributes)
                             {
                                 switch (att.Name)
                                 {
@@ -38,12 +38,12 @@ namespace SelsaNia.Managers
                                 }
                             }
                             m_tiles[themeName] = new Dictionary<string, Objects.Tile>();
-                            foreach(XmlNode xmlNode3 in xmlNode2)
+                            foreach(XmlNode tileNode in themeNode)
                             {
-                                if (xmlNode3.Name == "Tile")
+                                if (tileNode.Name == "Tile")
                                 {
                                     string name = "";
-                                    foreach (XmlAttribute att in xmlNode3.Attributes)
+                                    foreach (XmlAttribute att in tileNode.Attributes)
                                     {
                                         switch (att.Name)
                                         {
@@ -53,7 +53,7 @@ namespace SelsaNia.Managers
                                         }
                                     }
                                     if(name != "")
-                                        m_tiles[themeName].Add(name, new Objects.Tile(xmlNode3, themeName));
+                                        m_tiles[themeName].Add(name, new Objects.Tile(tileNode, themeName));
                                 }
                             }
                         }
