@@ -45,12 +45,12 @@ namespace SelsaNia.GUIs
         /// <summary>
         /// Creates a new instance of the ListElement and fills it with the required fields.
         /// </summary>
-        /// <param name="postition">Position of the list.</param>
+        /// <param name="position">Position of the list.</param>
         /// <param name="visibleItems">Number of items that are visible simultaneous</param>
         /// <param name="font">SpriteFont to use for the list.</param>
-        public ListElement(Vector2 postition, int visibleItems, SpriteFont font)
+        public ListElement(Vector2 position, int visibleItems, SpriteFont font)
         {
-            Position = postition;
+            Position = position;
             m_visibleItems = visibleItems;
             m_font = font;
         }

@@ -61,8 +61,8 @@ namespace SelsaNia.GUIs
         /// </summary>
         public override void Draw()
         {
-            float x = 1 / (float)Manager.Graphic.GraphicsDevice.Viewport.Width;
-            float y = 1 / (float)Manager.Graphic.GraphicsDevice.Viewport.Height;
+            float screenRateX = 1 / (float)Manager.Graphic.GraphicsDevice.Viewport.Width;
+            float screenRateY = 1 / (float)Manager.Graphic.GraphicsDevice.Viewport.Height;
 
             //Calculate the total size
 
@@ -71,8 +71,8 @@ namespace SelsaNia.GUIs
             //Calculate position
 
             Vector2 calculatedGlobalPosition = new Vector2();
-            calculatedGlobalPosition.X = this.GlobalPosition.X / x;
-            calculatedGlobalPosition.Y = this.GlobalPosition.Y / y;
+            calculatedGlobalPosition.X = this.GlobalPosition.X / screenRateX;
+            calculatedGlobalPosition.Y = this.GlobalPosition.Y / screenRateY;
 
             //text position calculation
             Vector2 textPosition = new Vector2(0f);

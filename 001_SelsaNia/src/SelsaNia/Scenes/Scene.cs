@@ -129,14 +129,14 @@ namespace SelsaNia.Scenes
         private void CreateWaypoints(XmlNode waypointsNode)
         {
             // Creating waypoints
-            List<string> strings = new List<string>();
+            List<string> neighbourLists = new List<string>();
             foreach (XmlNode node in waypointsNode.ChildNodes)
             {
                 if (node.Name == "Waypoint")
                 {
                     Waypoint waypoint = new Waypoint();
                     Vector2 position = Vector2.Zero;
-                    string neighboors = "";
+                    string neighbours = "";
 
                     foreach (XmlAttribute xmlAttribute in node.Attributes)
                     {
@@ -151,31 +151,31 @@ namespace SelsaNia.Scenes
                                 break;
 
                             case "Neighbours":
-                                neighboors = xmlAttribute.Value;
+                                neighbours = xmlAttribute.Value;
                                 break;
                         }
                     }
 
                     waypoint.Position = position;
                     m_waypoints.Add(waypoint);
-                    strings.Add(neighboors);
+                    neighbourLists.Add(neighbours);
                 }
             }
 
             // Creating neighbors
             for (int i = 0; i < m_waypoints.Count; i++)
             {
-                if (strings[i].Length > 0)
+                if (neighbourLists[i].Length > 0)
                 {
-                    if (strings[i].Contains(","))
+                    if (neighbourLists[i].Contains(","))
                     {
-                        string[] strn = strings[i].Split(',');
-                        foreach (string s in strn)
+                        string[] neighbourIndices = neighbourLists[i].Split(',');
+                        foreach (string s in neighbourIndices)
                             m_waypoints[i].Neighbours.Add(m_waypoints[int.Parse(s)]);
                     }
                     else
                     {
-                        m_waypoints[i].Neighbours.Add(m_waypoints[int.Parse(strings[i])]);
+                        m_waypoints[i].Neighbours.Add(m_waypoints[int.Parse(neighbourLists[i])]);
                     }
                 }
             }

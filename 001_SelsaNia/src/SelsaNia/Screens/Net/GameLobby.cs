@@ -429,9 +429,9 @@ namespace SelsaNia.Screens.Net
         private void GamerJoined(object sender, GamerJoinedEventArgs e)
         {
             // Create the player object for them
-            List<NetworkGamer> gamer = new List<NetworkGamer>();
-            gamer.Add(e.Gamer);
-            CreatePlayers(gamer);
+            List<NetworkGamer> gamers = new List<NetworkGamer>();
+            gamers.Add(e.Gamer);
+            CreatePlayers(gamers);
 
             if (Manager.Session.NetworkSession.IsHost)
             {

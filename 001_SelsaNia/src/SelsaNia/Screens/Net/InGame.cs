@@ -84,7 +84,6 @@ namespace SelsaNia.Screens.Net
         /// </summary>
         protected virtual void GotPacket(byte packetType, PacketReader reader, NetworkGamer sender)
         {
-            PacketType type = (PacketType)packetType;
             Manager.Session.ParsePacket(sender, packetType, reader);
         }
 

@@ -259,14 +259,13 @@ namespace SelsaNia.Screens.Net
 
         protected virtual void GotPacket(byte packetType, PacketReader reader, NetworkGamer sender)
         {
-            PacketType convertedType = (PacketType)packetType;
-            switch (convertedType)
+            switch ((PacketType)packetType)
             {
-                case Objects.Network.PacketType.NetLoadDoneLoading:
+                case PacketType.NetLoadDoneLoading:
                     m_playersDoneLoading += sender.Machine.Gamers.Count;
                     m_machinesDoneLoading.Add(sender.Machine);
                     break;
-                case Objects.Network.PacketType.NetLoadStartGame:
+                case PacketType.NetLoadStartGame:
                     m_startGameAt = reader.ReadSingle();
                     NextState();
                     break;

@@ -103,11 +103,11 @@ namespace SelsaNia.Screens.Net
                 npCont.Size = new Vector2(0.05f, 0.0f);
                 noProfile.Childs.Add("Controller", npCont);
 
-                TextUIElement inText4 = new TextUIElement(Manager.Graphic.Font, "X = Sign in");
-                inText4.OriginType = SpriteOriginType.Left;
-                inText4.Position = new Vector2(-0.18f,0.06f);
-                inText4.Color = Color.Black;
-                noProfile.Childs.Add("Help", inText4);
+                TextUIElement npHelpText = new TextUIElement(Manager.Graphic.Font, "X = Sign in");
+                npHelpText.OriginType = SpriteOriginType.Left;
+                npHelpText.Position = new Vector2(-0.18f,0.06f);
+                npHelpText.Color = Color.Black;
+                noProfile.Childs.Add("Help", npHelpText);
 
                 UIElement signIn = new UIElement();
                 signIn.Visible = false;
@@ -348,8 +348,8 @@ namespace SelsaNia.Screens.Net
                             }
                             else
                             {
-                                JoinLobby jl = (JoinLobby)Manager.Screen.Change("JoinLobby");
-                                jl.JoinedGamers = GetJoinedGamers();
+                                JoinLobby joinLobby = (JoinLobby)Manager.Screen.Change("JoinLobby");
+                                joinLobby.JoinedGamers = GetJoinedGamers();
                             }
                         }
                         break;
