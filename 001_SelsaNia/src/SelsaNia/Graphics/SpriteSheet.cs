@@ -278,55 +278,55 @@ namespace SelsaNia.Graphics
 
             Rectangle dest = new Rectangle();
             Rectangle source = new Rectangle(sourcePosition.X * m_iWidth, sourcePosition.Y * m_iHeight, m_iWidth, m_iHeight);
-            Vector2 origin1 = new Vector2(0);
+            Vector2 originPosition = new Vector2(0);
 
 
             if (origin == SpriteOriginType.TopLeft)
             {
-                origin1.X = 0;
-                origin1.Y = 0;
+                originPosition.X = 0;
+                originPosition.Y = 0;
             }
             else if (origin == SpriteOriginType.TopMiddle)
             {
-                origin1.X = m_iWidth / 2f;
-                origin1.Y = 0;
+                originPosition.X = m_iWidth / 2f;
+                originPosition.Y = 0;
             }
             else if (origin == SpriteOriginType.TopRight)
             {
-                origin1.X = m_iWidth;
-                origin1.Y = 0;
+                originPosition.X = m_iWidth;
+                originPosition.Y = 0;
             }
             else if (origin == SpriteOriginType.Left)
             {
-                origin1.X = 0;
-                origin1.Y = m_iHeight / 2f;
+                originPosition.X = 0;
+                originPosition.Y = m_iHeight / 2f;
             }
             else if (origin == SpriteOriginType.Middle)
             {
-                origin1.X = m_iWidth / 2f;
-                origin1.Y = m_iHeight / 2f;
+                originPosition.X = m_iWidth / 2f;
+                originPosition.Y = m_iHeight / 2f;
             }
             else if (origin == SpriteOriginType.Right)
             {
-                origin1.X = m_iWidth;
-                origin1.Y = m_iHeight / 2f;
+                originPosition.X = m_iWidth;
+                originPosition.Y = m_iHeight / 2f;
             }
             else if (origin == SpriteOriginType.BottomLeft)
             {
-                origin1.X = 0;
-                origin1.Y = m_iHeight;
+                originPosition.X = 0;
+                originPosition.Y = m_iHeight;
             }
             else if (origin == SpriteOriginType.BottomMiddle)
             {
-                origin1.X = m_iWidth / 2f;
-                origin1.Y = m_iHeight;
+                originPosition.X = m_iWidth / 2f;
+                originPosition.Y = m_iHeight;
             }
             else if (origin == SpriteOriginType.BottomRight)
             {
-                origin1.X = m_iWidth;
-                origin1.Y = m_iHeight;
+                originPosition.X = m_iWidth;
+                originPosition.Y = m_iHeight;
             }
-            origin1 += m_offset;
+            originPosition += m_offset;
 
             Objects.Camera camera = Manager.Camera.ActiveCamera;
             if (cameraRelative)
@@ -375,14 +375,14 @@ namespace SelsaNia.Graphics
                 if (!Manager.GUI.IsDrawing)
                 {
                     Manager.Graphic.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
-                    Manager.Graphic.SpriteBatch.Draw(m_texture, dest, source, colorTint, rotation, origin1, flipEffect, depth);
+                    Manager.Graphic.SpriteBatch.Draw(m_texture, dest, source, colorTint, rotation, originPosition, flipEffect, depth);
                     Manager.Graphic.SpriteBatch.End();
                 }
                 else
-                    Manager.GUI.SpriteBatch.Draw(m_texture, dest, source, colorTint, rotation, origin1, flipEffect, depth);
+                    Manager.GUI.SpriteBatch.Draw(m_texture, dest, source, colorTint, rotation, originPosition, flipEffect, depth);
             }
             else
-                Manager.Graphic.SpriteBatch.Draw(m_texture, dest, source, colorTint, rotation, origin1, flipEffect, depth);
+                Manager.Graphic.SpriteBatch.Draw(m_texture, dest, source, colorTint, rotation, originPosition, flipEffect, depth);
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace SelsaNia.Objects
         private Vector2 m_tileFovPosition = new Vector2( 0, 0 );
         public Vector2 TileFovPosition { get { return m_tileFovPosition; } set { m_tileFovPosition = value; } }
 
-        private TileFovPosition m_tileBasedtileFovPosition = new TileFovPosition( 0, 0 );
+        private TileFovPosition m_tileBasedFovPosition = new TileFovPosition( 0, 0 );
  
         public TileMap()
         { }
@@ -158,10 +158,10 @@ namespace SelsaNia.Objects
             bool addTile = false;
             if( m_useTileFov )
             {
-                m_tileBasedtileFovPosition.X = Convert.ToInt16((m_tileFovPosition.X - GlobalPosition.X) / m_tileWidth);
-                m_tileBasedtileFovPosition.Y = Convert.ToInt16(( m_tileFovPosition.Y - GlobalPosition.Y ) / m_tileWidth);
+                m_tileBasedFovPosition.X = Convert.ToInt16((m_tileFovPosition.X - GlobalPosition.X) / m_tileWidth);
+                m_tileBasedFovPosition.Y = Convert.ToInt16(( m_tileFovPosition.Y - GlobalPosition.Y ) / m_tileWidth);
                 
-                fovList = m_tileFov.GetVisibilityList( m_tileBasedtileFovPosition );
+                fovList = m_tileFov.GetVisibilityList( m_tileBasedFovPosition );
             }
             
             SingleRectangle area = new SingleRectangle();
