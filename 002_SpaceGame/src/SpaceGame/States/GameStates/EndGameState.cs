@@ -59,7 +59,7 @@ namespace SpaceGame.States.GameStates
 
             LinkedList<Player> sortedPlayers = new LinkedList<Player>();
 
-            float DrawHeight = 0.25f;
+            float drawHeight = 0.25f;
 
             foreach (Player player in m_players)
             {
@@ -107,7 +107,7 @@ namespace SpaceGame.States.GameStates
 
                 top3Name.OriginType = SpriteOriginType.Left;
                 top3Name.Size = new Vector2(2, 2);
-                top3Name.Position = new Vector2(0.12f, DrawHeight + 0.15f * count);
+                top3Name.Position = new Vector2(0.12f, drawHeight + 0.15f * count);
                 top3Name.Color = player.Color;
 
                 m_rootElement.Childs.Add("NameField" + count, top3Name);
@@ -116,7 +116,7 @@ namespace SpaceGame.States.GameStates
 
                 top3Score.OriginType = SpriteOriginType.Right;
                 top3Score.Size = new Vector2(2, 2);
-                top3Score.Position = new Vector2(0.48f, DrawHeight + 0.15f * count);
+                top3Score.Position = new Vector2(0.48f, drawHeight + 0.15f * count);
 
                 m_rootElement.Childs.Add("ScoreField" + count, top3Score);
 
