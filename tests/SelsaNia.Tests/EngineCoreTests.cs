@@ -187,6 +187,20 @@ public class EngineCoreTests
         Step();
         Assert.Equal(new[] { 2, 1, 1 }, new[] { first.Updates, second.Updates, late.Updates });
         Assert.Throws<Exception>(() => scene.Root.AddChild(late));
+
+        // A child still waiting to be added is removed too, outside and during an update, alone or with all
+        Hook pending = new Hook(), pendingInUpdate = new Hook(), pendingAll = new Hook();
+        scene.Root.AddChild(pending);
+        scene.Root.RemoveChild(pending);
+        first.Act = () => { scene.Root.AddChild(pendingInUpdate); scene.Root.RemoveChild(pendingInUpdate); };
+        Step();
+        first.Act = null;
+        Step();
+        scene.Root.AddChild(pendingAll);
+        scene.Root.RemoveAllChildren();
+        Step();
+        Assert.Equal(new[] { 0, 0, 0 }, new[] { pending.Updates, pendingInUpdate.Updates, pendingAll.Updates });
+        Assert.All(new[] { pending, pendingInUpdate, pendingAll }, hook => Assert.Null(hook.Parent));
     });
 
     [Fact]
@@ -278,6 +292,9 @@ public class EngineCoreTests
         int[][] links = { new[] { 1, 3 }, new[] { 0, 2 }, new[] { 1, 3 }, new[] { 0, 2 } };
         for (int i = 0; i < 4; i++) scene.Waypoints[i].Neighbours.AddRange(links[i].Select(j => scene.Waypoints[j]));
         Step();
+        TransformObject late = new TransformObject();
+        late.Name = "Late";
+        scene.Root.AddChild(late);
         string path = Path.GetTempFileName();
         scene.StartSave(path, true);
         Manager.Scene.LoadedScenes.Clear();
@@ -287,11 +304,18 @@ public class EngineCoreTests
         SpriteObject loadedRock = (SpriteObject)loaded.Root.TraverseNode("Rock");
         Assert.Equal(new object[] { new Vector2(1.5f, -2), 0.3f, "Red" }, new object[] { loadedRock.Position, loadedRock.Depth, loadedRock.Sprite.Name });
         Assert.Equal(points, loaded.Waypoints.Select(w => w.Position));
+        Assert.Equal("Late", loaded.Root.TraverseNode("Late").Name);
         Assert.Same(loaded.Waypoints[2], loaded.GetClosestWaypoint(new Vector2(0.9f, 1.2f)));
         Assert.Equal(new[] { loaded.Waypoints[1], loaded.Waypoints[2] }, loaded.GetAStarPath(loaded.Waypoints[0], loaded.Waypoints[2]));
         loaded.Waypoints[1].Neighbours.Clear();
         loaded.Waypoints[3].Neighbours.Clear();
         Assert.Null(loaded.GetAStarPath(loaded.Waypoints[1], loaded.Waypoints[3]));
+
+        // A waypoint first reached the long way round is taken by the shorter way found later
+        Waypoint[] graph = new[] { Vector2.Zero, new Vector2(6, 0), new Vector2(3, 3), new Vector2(5, 3), new Vector2(10, 0) }.Select(point => new Waypoint(point)).ToArray();
+        int[][] roads = { new[] { 1, 2 }, new[] { 3 }, new[] { 3 }, new[] { 4 }, new int[0] };
+        for (int i = 0; i < 5; i++) graph[i].Neighbours.AddRange(roads[i].Select(j => graph[j]));
+        Assert.Equal(new[] { graph[2], graph[3], graph[4] }, loaded.GetAStarPath(graph[0], graph[4]));
         File.Delete(path);
 
         // A copy is drawn as its original is
@@ -299,8 +323,11 @@ public class EngineCoreTests
         rock.SpriteOrigin = SpriteOriginType.TopLeft;
         rock.FlipHorizontal = true;
         rock.CameraDistance = 2;
+        rock.Visible = false;
+        rock.BlendMode = BlendState.Additive;
+        rock.LeaveInDrawList = true;
         SpriteObject copy = new SpriteObject(rock);
-        Assert.Equal(new object[] { Color.Lime, SpriteOriginType.TopLeft, true, 2f }, new object[] { copy.Color, copy.SpriteOrigin, copy.FlipHorizontal, copy.CameraDistance });
+        Assert.Equal(new object[] { Color.Lime, SpriteOriginType.TopLeft, true, 2f, false, BlendState.Additive, true }, new object[] { copy.Color, copy.SpriteOrigin, copy.FlipHorizontal, copy.CameraDistance, copy.Visible, copy.BlendMode, copy.LeaveInDrawList });
     });
 
     [Fact]
@@ -315,6 +342,12 @@ public class EngineCoreTests
         Assert.Equal(new Rectangle(full.Width / 2, full.Height / 2, full.Width / 2, full.Height / 2), Manager.Camera.Cameras[4].Viewport.Bounds);
         Manager.Camera.SetActiveCamera(3);
         Assert.Equal(Manager.Camera.Cameras[3].Viewport.Bounds, Manager.Graphic.GraphicsDevice.Viewport.Bounds);
+
+        // A new window size reaches every split camera and the device
+        Manager.Camera.UpdateViewports(400, 300);
+        Assert.Equal(new[] { new Rectangle(0, 0, 400, 300), new Rectangle(0, 0, 200, 150), new Rectangle(200, 0, 200, 150), new Rectangle(0, 150, 200, 150), new Rectangle(200, 150, 200, 150) }, Manager.Camera.Cameras.Select(c => c.Viewport.Bounds));
+        Assert.Equal(new Rectangle(0, 150, 200, 150), Manager.Graphic.GraphicsDevice.Viewport.Bounds);
+        Manager.Camera.UpdateViewports(full.Width, full.Height);
 
         Manager.Camera.SetActiveCamera(0);
         Objects.Camera camera = Manager.Camera.ActiveCamera;
@@ -435,8 +468,9 @@ public class EngineCoreTests
     {
         Scene scene = Start();
         Manager.Particle.LoadParticleSystem("Explosion", "Particles/Explosion", true);
-        ParticleSystem system = Manager.Particle.GetParticleSystemCopy("Explosion");
-        system.RemoveWhenDone = true;
+        ParticleSystem configured = Manager.Particle.GetParticleSystemCopy("Explosion");
+        configured.RemoveWhenDone = true;
+        ParticleSystem system = new ParticleSystem(configured);
         scene.Root.AddChild(system);
         system.Start();
         for (int i = 0; i < 6; i++) Step();
@@ -444,6 +478,10 @@ public class EngineCoreTests
         Assert.Same(scene.Root, system.Parent);
         for (int i = 0; i < 10; i++) Step();
         Assert.Null(system.Parent);
+
+        // The delay left over is counted with the limit the particles were counted by, not the next one
+        ParticleEmitter emitter = new ParticleEmitter(0) { MinDelayTime = 1, MaxDelayTime = 1 };
+        Assert.Equal(new[] { 10, 1 }, new[] { emitter.Delayer(0.001f), emitter.Delayer(1.2f) });
     });
 
     [Fact]
@@ -484,6 +522,11 @@ public class EngineCoreTests
         scene.ApplyExplosion(Vector2.Zero, 2, 1);
         Step(0.1f);
         Assert.InRange(rock.Position.X, 1.05f, 1.1f);
+        StringWriter saved = new StringWriter();
+        using (XmlWriter writer = XmlWriter.Create(saved)) rock.Save(writer, true);
+        Assert.Contains("X=\"" + rock.Position.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\"", saved.ToString());
+        rock.Translate(new Vector2(1, 0));
+        Assert.InRange(rock.Position.X, 2.05f, 2.1f);
         scene.Root.RemoveChild(rock);
         Assert.DoesNotContain(geom, scene.PhysicsSimulator.GeomList);
         float x = rock.Position.X;
@@ -535,6 +578,6 @@ public class EngineCoreTests
         machine.AddGlobalState(global);
         machine.RemoveGlobalState(global);
         machine.Update(0);
-        Assert.Equal("A+ G+ A G A- B+ B G B G+ G- B", string.Join(" ", log));
+        Assert.Equal("A+ G+ A G A- B+ B G G- B G+ G- B", string.Join(" ", log));
     }
 }

@@ -115,6 +115,12 @@ namespace SelsaNia.Tests
 
                 map.CalculateFov();
                 WaitFor(() => Drawn(Manager.Graphic.Draw) == 3, () => map.Scene.Update(0.1f));
+
+                // Rows are as high as the tiles, not as wide
+                map.TileHeight = 0.2f;
+                map.TileFovPosition = new Vector2(0, 0.08f);
+                Assert.Equal(3, Drawn(Manager.Graphic.Draw));
+                Assert.Equal(new TileFovPosition(0, 1), map.ConvertPositionToTileFovPosition(new Vector2(0.04f, 0.25f)));
             });
         }
 
@@ -126,7 +132,7 @@ namespace SelsaNia.Tests
         {
             GameHost.Run(() =>
             {
-                TileMap map = LoadMap(T("Wall", -2, 0) + T("Floor", -1, 0) + T("Glass", 1, 0) + T("Wall", 2, 0));
+                TileMap map = LoadMap(T("Wall", -2, 0) + T("Floor", -1, 0) + T("Glass", 1, 0) + T("Wall", 2, 0) + T("Wall", 0, 1) + T("Wall", 0, 2));
                 TileFov fov = new TileFov();
                 string path = Path.GetTempFileName();
                 File.Delete(path);
@@ -144,6 +150,8 @@ namespace SelsaNia.Tests
                 Assert.Equal(fov.GetVisibilityList(new TileFovPosition(-1, 0)), loaded.GetVisibilityList(new TileFovPosition(-1, 0)));
                 Assert.Equal(seesGlass, loaded.GetVisibilityList(viewer).Contains(new TileFovPosition(1, 0)));
                 Assert.Equal(seesWallBehind, loaded.GetVisibilityList(viewer).Contains(new TileFovPosition(2, 0)));
+                Assert.Equal(seeWalls, loaded.GetVisibilityList(viewer).Contains(new TileFovPosition(0, 1)));
+                Assert.DoesNotContain(new TileFovPosition(0, 2), loaded.GetVisibilityList(viewer));
                 Assert.Null(loaded.GetVisibilityList(new TileFovPosition(9, 9)));
             });
         }
@@ -208,6 +216,19 @@ namespace SelsaNia.Tests
                 Assert.Same(box, Manager.Collision.Check(mover, new Vector2(1.5f, 0), 1).Object);
                 Assert.Null(Manager.Collision.Check(mover, new Vector2(1.5f, 0), 0.2f));
                 Assert.Null(Manager.Collision.Check(mover, new Vector2(1.5f, 0), -1));
+
+                // A box inside a moved parent is hit, and reported, where it stands in the world
+                TransformObject parent = new TransformObject();
+                parent.Position = new Vector2(0, 4);
+                box.Scene.Root.RemoveChild(box);
+                parent.AddChild(box);
+                Manager.Scene.ActiveScene.Root.AddChild(parent);
+                Manager.Scene.ActiveScene.Update(0);
+                Assert.Equal(new Vector2(2, 4), Manager.Collision.Check(mover, new Vector2(2, 3.5f), 0).Position);
+                Assert.Equal(new Vector2(2, 4), Manager.Collision.Check(mover, new Vector2(2, 3.5f), 1).Position);
+                parent.RemoveChild(box);
+                Manager.Scene.ActiveScene.Root.AddChild(box);
+                Manager.Scene.ActiveScene.Update(0);
 
                 Vector2 position = Vector2.Zero;
                 System.Collections.Generic.List<CollisionResult> results;

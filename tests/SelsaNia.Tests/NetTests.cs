@@ -223,6 +223,18 @@ namespace SelsaNia.Tests
                 Assert.True(host.IsFileUploadDone(1) && host.IsFileUploadDone(2) && guest.IsFileDownloadDone(1));
                 Assert.Equal(first, File.ReadAllBytes(Path.Combine(folder, "in", "first.bin")));
                 Assert.Equal(second, File.ReadAllBytes(Path.Combine(folder, "in", "second.bin")));
+
+                // A file that is not there is not sent as an empty one
+                host.SendFile(3, from, host.NetworkSession.RemoteGamers[0], Path.Combine(folder, "missing.bin"), "missing.bin");
+                Assert.False(host.IsFileUploadDone(3));
+                Assert.False(File.Exists(Path.Combine(folder, "missing.bin")));
+
+                // A download given up half way lets its file go
+                guest.WaitForFile(2, guest.NetworkSession.RemoteGamers[0], Path.Combine(folder, "in"));
+                host.SendFile(4, from, host.NetworkSession.RemoteGamers[0], Path.Combine(folder, "first.bin"), "again.bin");
+                Pump(guest);
+                guest.ClearFileDownloads();
+                new FileStream(Path.Combine(folder, "in", "again.bin"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                 guest.Disconnect();
                 host.Disconnect();
                 Directory.Delete(folder, true);
@@ -296,6 +308,7 @@ namespace SelsaNia.Tests
                 // Refresh finds the session; it starts its game before we join
                 Press(Buttons.A);
                 Assert.Contains(Manager.Session.AvailableSessions, s => s.HostGamertag == "JoinHost");
+                Assert.Contains(sm_screens["JoinLobby"].GUIRoot.Childs["SessionList"].Childs.Values, item => item.Text == "JoinHost  1/4");
                 first.NetworkSession.StartGame();
                 Press(Buttons.DPadRight, Buttons.A);
                 AssertPopUp("Could not join");

@@ -49,10 +49,17 @@ namespace SelsaNia.Managers
          */
         public void UpdateViewports(int width, int height)
         {
-            Viewport view = m_cameras[0].Viewport;
-            view.Width = width;
-            view.Height = height;
-            m_cameras[0].Viewport = view;
+            Viewport full = m_cameras[0].Viewport;
+            foreach (Objects.Camera camera in m_cameras)
+            {
+                Viewport view = camera.Viewport;
+                view.X = view.X * width / full.Width;
+                view.Y = view.Y * height / full.Height;
+                view.Width = view.Width * width / full.Width;
+                view.Height = view.Height * height / full.Height;
+                camera.Viewport = view;
+            }
+            Manager.Graphic.GraphicsDevice.Viewport = m_activeCamera.Viewport;
         }
         /**
          * Creates a split screen with X cameras. Remember that this creates new cameras, remove your old references

@@ -172,7 +172,7 @@ namespace SelsaNia.Managers
                                     if (aMinX < bMaxX && bMinX < aMaxX && aMinY < bMaxY && bMinY < aMaxY)
                                     {
                                         return new HitTestResult(
-                                            m_collisionObjects[i].Position,
+                                            m_collisionObjects[i].GlobalPosition,
                                             m_collisionObjects[i],
                                             m_collisionObjects[i].HitBox);
                                     }
@@ -212,7 +212,7 @@ namespace SelsaNia.Managers
                             if (aMinX < bMaxX && bMinX < aMaxX && aMinY < bMaxY && bMinY < aMaxY)
                             {
                                 return new HitTestResult(
-                                    m_collisionObjects[i].Position,
+                                    m_collisionObjects[i].GlobalPosition,
                                     m_collisionObjects[i],
                                     m_collisionObjects[i].HitBox);
                             }

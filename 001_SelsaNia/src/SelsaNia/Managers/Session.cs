@@ -176,7 +176,6 @@ namespace SelsaNia.Managers
 
         void EndJoin(IAsyncResult result)
         {
-            m_isJoining = false;
             try
             {
                 if (m_isJoiningInvited)
@@ -191,7 +190,7 @@ namespace SelsaNia.Managers
                 m_session = null;
                 m_hasJoinError = true;
             }
-
+            m_isJoining = false;
         }
 
         public void Update()
@@ -343,7 +342,13 @@ namespace SelsaNia.Managers
             return m_fileDownloads[id].SendingFinished;
         }
 
-        public void ClearFileDownloads() { m_fileDownloads.Clear(); }
+        public void ClearFileDownloads()
+        {
+            foreach (KeyValuePair<int, FileDownload> fileDownload in m_fileDownloads)
+                if (fileDownload.Value.SendingStarted)
+                    fileDownload.Value.FinishDownload();
+            m_fileDownloads.Clear();
+        }
 
         public void SendFile(int id, LocalNetworkGamer from, NetworkGamer to, string path, string filename)
         {

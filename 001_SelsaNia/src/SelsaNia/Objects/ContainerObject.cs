@@ -259,13 +259,14 @@ namespace SelsaNia.Objects
         public void RemoveChild(ContainerObject child)
         {
             // Make sure the object belong to the object tree
-            if (child.IsChild && child.Parent == this && m_children.Contains(child) && child.IsRemovable)
+            if (child.IsChild && child.Parent == this && (m_children.Contains(child) || m_childrenToBeAdded.Contains(child)) && child.IsRemovable)
             {
                 // If the node is in the update it cannot be
                 // removed so it needs to flagged for removal
                 if (!m_isInUpdate)
                 {
                     m_children.Remove(child);
+                    m_childrenToBeAdded.Remove(child);
                     child.m_parent = null;
                     child.SetScene(null);
                 }
@@ -301,7 +302,7 @@ namespace SelsaNia.Objects
         {
             List<ContainerObject> childrenToRemove = new List<ContainerObject>();
 
-            foreach (ContainerObject gameObject in m_children)
+            foreach (ContainerObject gameObject in m_children.Concat(m_childrenToBeAdded))
             {
                 if (gameObject.IsRemovable)
                 {
@@ -323,7 +324,10 @@ namespace SelsaNia.Objects
             if (!m_isInUpdate)
             {
                 foreach (ContainerObject gameObject in childrenToRemove)
+                {
                     m_children.Remove(gameObject);
+                    m_childrenToBeAdded.Remove(gameObject);
+                }
             }
         }
 
@@ -353,6 +357,7 @@ namespace SelsaNia.Objects
             foreach (ContainerObject child in m_childrenToBeRemoved)
             {
                 m_children.Remove(child);
+                m_childrenToBeAdded.Remove(child);
                 child.m_parent = null;
                 child.SetScene(null);
             }
@@ -485,10 +490,12 @@ namespace SelsaNia.Objects
                 writer.WriteStartElement("ContainerObject");
             if (Name != "Root")
                 writer.WriteAttributeString("Name", m_name);
-            if (m_children.Count > 0)
+            if (m_children.Count > 0 || m_childrenToBeAdded.Count > 0)
             {
                 writer.WriteStartElement("Children");
                 foreach(ContainerObject child in m_children)
+                    child.Save(writer,true);
+                foreach(ContainerObject child in m_childrenToBeAdded)
                     child.Save(writer,true);
 
                 writer.WriteEndElement();

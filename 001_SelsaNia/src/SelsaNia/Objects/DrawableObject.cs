@@ -104,6 +104,9 @@ namespace SelsaNia.Objects
         {
             // DrawableObject
             m_depth = toCopy.m_depth;
+            m_visible = toCopy.m_visible;
+            m_blendMode = toCopy.m_blendMode;
+            m_leaveInDrawList = toCopy.m_leaveInDrawList;
         }
 
         #endregion

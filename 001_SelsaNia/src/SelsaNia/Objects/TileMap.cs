@@ -159,7 +159,7 @@ namespace SelsaNia.Objects
             if( m_useTileFov )
             {
                 m_tileBasedFovPosition.X = Convert.ToInt16((m_tileFovPosition.X - GlobalPosition.X) / m_tileWidth);
-                m_tileBasedFovPosition.Y = Convert.ToInt16(( m_tileFovPosition.Y - GlobalPosition.Y ) / m_tileWidth);
+                m_tileBasedFovPosition.Y = Convert.ToInt16(( m_tileFovPosition.Y - GlobalPosition.Y ) / m_tileHeight);
                 
                 fovList = m_tileFov.GetVisibilityList( m_tileBasedFovPosition );
             }
@@ -236,7 +236,7 @@ namespace SelsaNia.Objects
 
         public TileFovPosition ConvertPositionToTileFovPosition(Vector2 position)
         {
-            return new TileFovPosition() { X = Convert.ToInt16((position.X - GlobalPosition.X) / m_tileWidth), Y = Convert.ToInt16((position.Y - GlobalPosition.Y) / m_tileWidth) };
+            return new TileFovPosition() { X = Convert.ToInt16((position.X - GlobalPosition.X) / m_tileWidth), Y = Convert.ToInt16((position.Y - GlobalPosition.Y) / m_tileHeight) };
         }
 
         public override HitTestResult HitTest( ref Vector2 position, HitTestDirection direction )

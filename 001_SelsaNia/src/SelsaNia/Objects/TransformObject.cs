@@ -469,7 +469,7 @@ namespace SelsaNia.Objects
         /// <param name="translation">Vector to translate by.</param>
         public void Translate(Vector2 translation)
         {
-            m_position += translation;
+            Position += translation;
         }
 
         /// <summary>
@@ -632,11 +632,11 @@ namespace SelsaNia.Objects
 
             if (this.Name != "Root")
             {
-                writer.WriteAttributeString("X", m_position.X.ToString(CultureInfo.InvariantCulture));
-                writer.WriteAttributeString("Y", m_position.Y.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("X", Position.X.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("Y", Position.Y.ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("ScaleX", m_scale.X.ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("ScaleY", m_scale.Y.ToString(CultureInfo.InvariantCulture));
-                writer.WriteAttributeString("Rotation", m_rotation.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("Rotation", Rotation.ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("Alpha", m_alpha.ToString(CultureInfo.InvariantCulture));
             }
 

@@ -26,7 +26,7 @@ namespace SelsaNia.Objects
             Manager.Graphic.DrawLine(Position - Vector2.UnitX * diff, Position + Vector2.UnitX * diff, 0.01f, Color.Red, true);
             Camera cam = Manager.Camera.ActiveCamera;
             Vector2 drawPosition = Vector2.Zero;
-            drawPosition.X = (cam.Viewport.Height * Position.X - cam.Viewport.Width * cam.Position.X) * cam.Zoom + cam.Viewport.Width / 2 * (1 - cam.Zoom);
+            drawPosition.X = (cam.Viewport.Height * Position.X - cam.Viewport.Height * cam.Position.X) * cam.Zoom + cam.Viewport.Width / 2 * (1 - cam.Zoom);
             drawPosition.Y = (cam.Viewport.Height * Position.Y - cam.Viewport.Height * cam.Position.Y) * cam.Zoom + cam.Viewport.Height / 2 * (1 - cam.Zoom);
 
             Manager.Graphic.SpriteBatch.DrawString(Manager.Graphic.Font, id.ToString(), drawPosition, Color.White);

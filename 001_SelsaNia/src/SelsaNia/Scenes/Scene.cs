@@ -259,6 +259,15 @@ namespace SelsaNia.Scenes
                         if (doneNode.Waypoint == neighbour)
                         {
                             inList = true;
+
+                            // Take the cheaper way to a node already in the open list
+                            float startCost = node.StartCost + (node.Waypoint.Position - neighbour.Position).Length();
+                            if (startCost < doneNode.StartCost)
+                            {
+                                doneNode.Parent = node;
+                                doneNode.StartCost = startCost;
+                                doneNode.TotalCost = startCost + doneNode.EndCost;
+                            }
                             break;
                         }
                     }

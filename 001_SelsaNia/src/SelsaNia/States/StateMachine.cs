@@ -148,7 +148,7 @@ namespace SelsaNia.States
             }
 
             foreach (State<T> state in globalToRemove)
-                m_globalStates.Remove(state);
+                RemoveGlobalState(state);
 
             globalToRemove.Clear();
         }

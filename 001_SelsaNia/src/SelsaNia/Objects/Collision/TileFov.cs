@@ -257,16 +257,18 @@ namespace SelsaNia.Objects.Collision
 
                                 dir = dir / length;
                                 Vector2 point = new Vector2(k, m);
+                                TileFovPosition previousTile = new TileFovPosition(short.MaxValue, short.MaxValue);
                                 for (short q = 0; q < length; q++)
                                 {
                                     point += dir;
                                     short tileX = Convert.ToInt16(point.X);
                                     short tileY = Convert.ToInt16(point.Y);
 
-                                    if (node.VisibleTiles.Count == 0
-                                        || node.VisibleTiles.Last().X != tileX
-                                        || node.VisibleTiles.Last().Y != tileY)
+                                    if (previousTile.X != tileX
+                                        || previousTile.Y != tileY)
                                     {
+                                        previousTile = new TileFovPosition(tileX, tileY);
+
                                         // Is the object we are supposed to see
                                         if (tileX == i && tileY == j)
                                         {

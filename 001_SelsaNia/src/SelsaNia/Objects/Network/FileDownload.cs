@@ -41,6 +41,8 @@ namespace SelsaNia.Objects.Network
 
         public void StartDownload(string filename)
         {
+            if (m_sendingStarted)
+                m_fileStream.Close();
             m_fileStream = new FileStream(System.IO.Path.Combine(m_path, filename), FileMode.Create);
             m_sendingStarted = true;
         }

@@ -64,11 +64,11 @@ namespace SelsaNia.Objects.Network
             try
             {
                 // Access the file.
-                m_fileStream = new FileStream(m_path, FileMode.OpenOrCreate);
+                m_fileStream = new FileStream(m_path, FileMode.Open);
             }
             catch (System.Exception)
             {
-                // If unable to access file, then the file is still in use.
+                // If unable to access file, then the file is missing or still in use.
                 m_queued = true;
                 return;
             }
@@ -88,11 +88,11 @@ namespace SelsaNia.Objects.Network
             try
             {
                 // Access the file.
-                m_fileStream = new FileStream(m_path, FileMode.OpenOrCreate);
+                m_fileStream = new FileStream(m_path, FileMode.Open);
             }
             catch (System.Exception)
             {
-                // If unable to access file, then the file is still in use.
+                // If unable to access file, then the file is missing or still in use.
                 m_queued = true;
                 return;
             }

@@ -629,10 +629,10 @@ namespace SelsaNia.Objects.Particles
             {
                 //new attepmt
                 int particleCount = Convert.ToInt32(m_delayTimer / m_currentDelayLimit);
+                m_delayTimer -= particleCount * m_currentDelayLimit;
 
                 //get a new delay time
                 m_currentDelayLimit = m_minDelayTime + (m_maxDelayTime - m_minDelayTime) * Convert.ToSingle(m_randomizer.NextDouble());
-                m_delayTimer -= particleCount * m_currentDelayLimit;
 
                 return particleCount;
             }

@@ -76,6 +76,10 @@ namespace SelsaNia.Objects.Particles
             : base(toCopy)
         {
             this.m_id = toCopy.m_id;
+            this.m_velocityAdd = toCopy.m_velocityAdd;
+            this.m_particleDepth = toCopy.m_particleDepth;
+            this.m_particleCameraDistance = toCopy.m_particleCameraDistance;
+            this.m_removeWhenDone = toCopy.m_removeWhenDone;
             this.m_particleEmitters = new List<ParticleEmitter>();
             foreach (ParticleEmitter emitter in toCopy.m_particleEmitters)
             {

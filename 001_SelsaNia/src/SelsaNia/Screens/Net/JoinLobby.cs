@@ -155,7 +155,7 @@ namespace SelsaNia.Screens.Net
             for (int i = 0; i < Manager.Session.AvailableSessions.Count; i++)
             {
                 AvailableNetworkSession session = Manager.Session.AvailableSessions[i];
-                m_sessionList.Add(session.HostGamertag + "  " + session.CurrentGamerCount + "/" + session.OpenPublicGamerSlots.ToString(), i.ToString());
+                m_sessionList.Add(session.HostGamertag + "  " + session.CurrentGamerCount + "/" + (session.CurrentGamerCount + session.OpenPublicGamerSlots).ToString(), i.ToString());
             }
             m_sessionList.UpdateList();
             m_findingDone = true;
