@@ -228,7 +228,16 @@ namespace SelsaNia.Tests
                     if (simulateTrial) GameHost.Press(Keys.T);
                     Enter();
                     Assert.IsType(expected, Current);
-                    if (Current is TrialState) Enter();
+                    if (Current is TrialState)
+                    {
+                        // Enter and a gamepad's Start in the same frame go on once
+                        Wait(0.6f);
+                        int starts = Cues().FindAll(cue => cue.Name == "MenuStart").Count;
+                        GameHost.KeyDown(Keys.Enter);
+                        Pad(1, 1, Buttons.Start);
+                        GameHost.KeyUp(Keys.Enter);
+                        Assert.Equal(starts + 1, Cues().FindAll(cue => cue.Name == "MenuStart").Count);
+                    }
                     Assert.IsType<HelpState>(Current);
                     Enter();
                     Assert.IsType<PlayerJoinState>(Current);
@@ -577,24 +586,26 @@ namespace SelsaNia.Tests
                     ship.Position = map.Players[0].Base.Position = new Vector2(-5, -5);
                     map.Players[1].Ship.Position = map.Players[1].Base.Position = new Vector2(-5, -3);
                     Add(map, 2, new Vector2(-3, -5));
+                    Add(map, 2, new Vector2(-3, -7));
                     Add(map, 2, new Vector2(1, 1));
                     System.Collections.IList shown = Field<System.Collections.IList>(ship.Radar, "m_radarObjects");
                     Assert.Equal(1, shown.Count);
                     GameHost.Press(Keys.M);
-                    Assert.Equal(3, shown.Count);
+                    Assert.Equal(4, shown.Count);
                     List<Color> colors = new List<Color>();
                     foreach (object shownObject in shown) colors.Add((Color)shownObject.GetType().GetField("Color").GetValue(shownObject));
                     Assert.Contains(Color.Green, colors);
                     Assert.Contains(Color.Gray, colors);
                     Wait(3);
-                    Assert.Equal(2, shown.Count);
-                    Wait(2);
-                    Assert.Equal(1, shown.Count);
-                    GameHost.Press(Keys.M);
-                    Assert.Equal(1, shown.Count);
-                    Wait(5);
-                    GameHost.Press(Keys.M);
                     Assert.Equal(3, shown.Count);
+                    // Both asteroid marks end in the same frame
+                    for (int i = 0; i < 20 && shown.Count == 3; i++) GameHost.Frames(1, 0.1f);
+                    Assert.Equal(1, shown.Count);
+                    GameHost.Press(Keys.M);
+                    Assert.Equal(1, shown.Count);
+                    Wait(6);
+                    GameHost.Press(Keys.M);
+                    Assert.Equal(4, shown.Count);
                 }
                 finally { FullGame(false); }
             });

@@ -99,7 +99,7 @@ namespace SpaceGame.Objects
                     if (m_radarObjects[i].TimeLeft < 0.0f)
                     {
                         m_radarObjects.RemoveAt(i);
-                        break;
+                        i--;
                     }
                 }
             }

@@ -84,6 +84,7 @@ namespace SpaceGame.States.GameStates
                 {
                     caller.StateMachine.ChangeState(SplashScreenState.Instance());
                     Sound.GetCue("Main", "MenuStart").Play();
+                    return;
                 }
                 for (int i = 0; i < 4; i++)
                 {
@@ -91,6 +92,7 @@ namespace SpaceGame.States.GameStates
                     {
                         caller.StateMachine.ChangeState(SplashScreenState.Instance());
                         Sound.GetCue("Main", "MenuStart").Play();
+                        return;
                     }
                 }
             }

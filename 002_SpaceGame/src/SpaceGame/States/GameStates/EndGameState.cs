@@ -161,6 +161,7 @@ namespace SpaceGame.States.GameStates
                 {
                     caller.StateMachine.ChangeState(PlayerJoinState.Instance(m_players));
                     Sound.GetCue("Main", "MenuStart").Play();
+                    return;
                 }
             }
 
@@ -172,6 +173,7 @@ namespace SpaceGame.States.GameStates
                     {
                         caller.StateMachine.ChangeState(PlayerJoinState.Instance(m_players));
                         Sound.GetCue("Main", "MenuStart").Play();
+                        return;
                     }
                 }
             }

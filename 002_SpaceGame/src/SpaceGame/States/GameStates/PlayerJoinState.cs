@@ -201,6 +201,8 @@ namespace SpaceGame.States.GameStates
 			if (Input.IsKeyboardButtonPressed(Keys.Enter) == true && m_enterTimer > 0.5f)
 			{
 				Start(caller);
+				if (caller.StateMachine.CurrentState != this)
+					return;
 			}
 			
 
@@ -293,6 +295,8 @@ namespace SpaceGame.States.GameStates
 				if (Input.IsGamePadButtonPressed(i, Buttons.Start) == true && m_enterTimer > 0.5f)
 				{
 					Start(caller);
+					if (caller.StateMachine.CurrentState != this)
+						return;
 				}
 			}
 

@@ -103,6 +103,7 @@ namespace SpaceGame.States.GameStates
                     caller.StateMachine.ChangeState(HelpState.Instance());
                 }
                 Manager.Sound.GetCue("Main", "MenuStart").Play();
+                return;
             }
 
             for (int i = 0; i < 4; i++)
@@ -118,6 +119,7 @@ namespace SpaceGame.States.GameStates
                         caller.StateMachine.ChangeState(HelpState.Instance());
                     }
                     Manager.Sound.GetCue("Main", "MenuStart").Play();
+                    return;
                 }
             }
 

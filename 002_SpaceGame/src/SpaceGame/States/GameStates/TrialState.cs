@@ -51,6 +51,7 @@ namespace SpaceGame.States.GameStates
             {
                 caller.StateMachine.ChangeState(HelpState.Instance());
                 Manager.Sound.GetCue("Main", "MenuStart").Play();
+                return;
             }
             for (int i = 0; i < 4; i++)
             {
@@ -58,6 +59,7 @@ namespace SpaceGame.States.GameStates
                 {
                     caller.StateMachine.ChangeState(HelpState.Instance());
                     Manager.Sound.GetCue("Main", "MenuStart").Play();
+                    return;
                 }
             }
 
