@@ -259,7 +259,7 @@ namespace SelsaNia.Objects
         public void RemoveChild(ContainerObject child)
         {
             // Make sure the object belong to the object tree
-            if (child.IsChild && child.Parent == this && (m_children.Contains(child) || m_childrenToBeAdded.Contains(child)) && child.IsRemovable)
+            if (child.IsChild && child.Parent == this && HasChild(child) && child.IsRemovable)
             {
                 // If the node is in the update it cannot be
                 // removed so it needs to flagged for removal
